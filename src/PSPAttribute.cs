@@ -1,0 +1,12 @@
+using System;
+
+namespace Garlavel
+{
+    public class PSPAttribute : Attribute
+    {
+        public PSPAttribute()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using Garlavel.Controls;
+
+namespace Garlavel
+{
+	public class PixBancoItauCertificado : System.Windows.Forms.Form
+	{
+		#region private Fields
+
+		private System.ComponentModel.IContainer components;
+		#endregion
+		public PixBancoItauCertificado()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Must be set before the button is clicked.
+		/// </summary>
+		public HostInfo Config { get; set; }
+
+		private void Botao_Gerar_ClickEvent(object sender, EventArgs e)
+		{
+			// Builds an openssl command for a new 2048-bit RSA key, written unencrypted (-nodes),
+			// and a SHA-512 CSR; accents are stripped from the city in the subject.
+			var comando = $"openssl req -new -subj \"/CN={textoClientId.Text}/OU=GARLAVEL/L={StringUtil.SemAcentos(Config.LicCidade)}/ST={Config.LicUF}/C=BR\" -out Certificado.csr -nodes -sha512 -newkey rsa:2048 -keyout Chave.key";
+		}
+
+		#region Código gerado pelo Windows Form Designer
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		private void InitializeComponent()
+		{
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PixBancoItauCertificado));
+			this.Botao_Gerar = new AxXtremeSuiteControls.AxPushButton();
+			this.textoTokenTemporario = new Garlavel.Controls.TextoEdit();
+			this.labelEdit1 = new Garlavel.Controls.LabelEdit();
+			this.textoClientId = new Garlavel.Controls.TextoEdit();
+			this.labelEdit2 = new Garlavel.Controls.LabelEdit();
+			this.labelEdit3 = new Garlavel.Controls.LabelEdit();
+			this.textoClientSecret = new Garlavel.Controls.TextoEdit();
+			((System.ComponentModel.ISupportInitialize)(this.Botao_Gerar)).BeginInit();
+			this.SuspendLayout();
+			// 
+			// Botao_Gerar
+			// 
+			this.Botao_Gerar.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.Botao_Gerar.Location = new System.Drawing.Point(12, 276);
+			this.Botao_Gerar.Name = "Botao_Gerar";
+			this.Botao_Gerar.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("Botao_Gerar.OcxState")));
+			this.Botao_Gerar.Size = new System.Drawing.Size(252, 22);
+			this.Botao_Gerar.TabIndex = 6;
+			this.Botao_Gerar.ClickEvent += new System.EventHandler(this.Botao_Gerar_ClickEvent);
+			// 
+			// textoTokenTemporario
+			// 
+			this.textoTokenTemporario.AcceptsReturn = true;
+			this.textoTokenTemporario.DataField = null;
+			this.textoTokenTemporario.Location = new System.Drawing.Point(12, 66);
+			this.textoTokenTemporario.Multiline = true;
+			this.textoTokenTemporario.Name = "textoTokenTemporario";
+			this.textoTokenTemporario.Size = new System.Drawing.Size(751, 204);
+			this.textoTokenTemporario.TabIndex = 7;
+			// 
+			// labelEdit1
+			// 
+			this.labelEdit1.AutoSize = true;
+			this.labelEdit1.Location = new System.Drawing.Point(12, 50);
+			this.labelEdit1.Name = "labelEdit1";
+			this.labelEdit1.Size = new System.Drawing.Size(176, 13);
+			this.labelEdit1.TabIndex = 8;
+			this.labelEdit1.Text = "Token temporário (válido por 7 dias)";
+			// 
+			// textoClientId
+			// 
+			this.textoClientId.DataField = null;
+			this.textoClientId.Location = new System.Drawing.Point(12, 25);
+			this.textoClientId.Name = "textoClientId";
+			this.textoClientId.Size = new System.Drawing.Size(751, 20);
+			this.textoClientId.TabIndex = 9;
+			// 
+			// labelEdit2
+			// 
+			this.labelEdit2.AutoSize = true;
+			this.labelEdit2.Location = new System.Drawing.Point(12, 9);
+			this.labelEdit2.Name = "labelEdit2";
+			this.labelEdit2.Size = new System.Drawing.Size(108, 13);
+			this.labelEdit2.TabIndex = 10;
+			this.labelEdit2.Text = "Credencial (cliente id)";
+			// 
+			// labelEdit3
+			// 
+			this.labelEdit3.AutoSize = true;
+			this.labelEdit3.Location = new System.Drawing.Point(9, 403);
+			this.labelEdit3.Name = "labelEdit3";
+			this.labelEdit3.Size = new System.Drawing.Size(108, 13);
+			this.labelEdit3.TabIndex = 12;
+			this.labelEdit3.Text = "Credencial (cliente id)";
+			// 
+			// textoClientSecret
+			// 
+			this.textoClientSecret.DataField = null;
+			this.textoClientSecret.Location = new System.Drawing.Point(9, 419);
+			this.textoClientSecret.Name = "textoClientSecret";
+			this.textoClientSecret.Size = new System.Drawing.Size(751, 20);
+			this.textoClientSecret.TabIndex = 11;
+			// 
+			// PixBancoItauCertificado
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(772, 479);
+			this.Controls.Add(this.labelEdit3);
+			this.Controls.Add(this.textoClientSecret);
+			this.Controls.Add(this.labelEdit2);
+			this.Controls.Add(this.textoClientId);
+			this.Controls.Add(this.labelEdit1);
+			this.Controls.Add(this.textoTokenTemporario);
+			this.Controls.Add(this.Botao_Gerar);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "PixBancoItauCertificado";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+			this.Text = "Itaú - Gerar certificado";
+			((System.ComponentModel.ISupportInitialize)(this.Botao_Gerar)).EndInit();
+			this.ResumeLayout(false);
+			this.PerformLayout();
+
+		}
+
+		private LabelEdit labelEdit1;
+
+		private AxXtremeSuiteControls.AxPushButton Botao_Gerar;
+
+		private TextoEdit textoTokenTemporario;
+
+		private LabelEdit labelEdit3;
+
+		private TextoEdit textoClientSecret;
+
+		private TextoEdit textoClientId;
+
+		private LabelEdit labelEdit2;
+		#endregion
+	}
+}

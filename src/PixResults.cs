@@ -1,0 +1,35 @@
+using System;
+
+namespace Garlavel
+{
+    public class InfoResult : IResult
+    {
+        public InfoResult()
+        {
+            Sucesso = true;
+        }
+
+        public string Codigo { get; set; }
+        public string Mensagem { get; set; }
+        public bool Sucesso { get; set; }
+
+        public void SetMensagem(string value)
+        {
+            Mensagem = value;
+            Sucesso = String.IsNullOrEmpty(value);
+        }
+
+        public override string ToString()
+        {
+            if (String.IsNullOrEmpty(Codigo))
+                return Mensagem;
+
+            return String.Format("({0}) {1}", Codigo, Mensagem);
+        }
+    }
+
+    public class PixPagamento : InfoResult
+    {
+        public string NSU { get; set; }
+    }
+}

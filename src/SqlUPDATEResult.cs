@@ -1,0 +1,6 @@
+namespace Garlavel {
+    using System.Runtime.InteropServices;
+
+    [ComVisible(false)]
+    public class SqlUPDATEResult : InfoResult {}
+}

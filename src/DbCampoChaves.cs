@@ -1,0 +1,7 @@
+namespace Garlavel {
+    public enum DbCampoChaves {
+        Nenhuma,
+        Simples,
+        Calculada
+    }
+}

@@ -32,4 +32,14 @@ namespace Garlavel
     {
         public string NSU { get; set; }
     }
+
+    /// <summary>
+    /// Cobrança Pix criada para um recebimento: o txid, o BR Code (copia e cola) e a sua imagem QR.
+    /// </summary>
+    public class PixCobranca
+    {
+        public string txtId { get; set; }
+        public string QrCodeString { get; set; }
+        public System.Drawing.Image QrCodeImage { get; set; }
+    }
 }

@@ -1,0 +1,13 @@
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace Garlavel.Controls
+{
+	/// <summary>
+	/// Rótulo dos campos dos editores.
+	/// </summary>
+	[ToolboxItem(true)]
+	public class LabelEdit : Label
+	{
+	}
+}

@@ -187,9 +187,9 @@ namespace Garlavel
         {
             string[] partes = credenciais.Split('|');
 
-            // Splitting on every ":=" means a value that contains ":=" is cut at its first
-            // occurrence. A field like "a:=" gives an empty Valor.
-            var query = partes.Where(parte => parte.Contains(":=")).Select(parte => parte.Split(new string[] { ":=" }, StringSplitOptions.None)).Select(item => new { Nome = item[0], Valor = item[1] }); 
+            // Each field is split once, into name and value, so a value may hold ":=". A field like
+            // "a:=" gives an empty Valor.
+            var query = partes.Where(parte => parte.Contains(":=")).Select(parte => parte.Split(new string[] { ":=" }, 2, StringSplitOptions.None)).Select(item => new { Nome = item[0], Valor = item[1] }); 
 
             foreach (PropertyInfo info in psp.GetType().GetProperties().Where(info => Attribute.IsDefined(info, typeof(PSPAttribute))))
             {

@@ -530,10 +530,16 @@ namespace Garlavel
 
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
-                result.Dados.ClientSecret = "";
-                result.Dados.Certificado = "";
+                // The answer is a "Secret: …" line followed by the PEM certificate.
+                string texto = response.Content.Replace("\r", "");
+                string secret = texto.Split('\n').FirstOrDefault(l => l.StartsWith("Secret:"));
+                int inicio = texto.IndexOf("-----BEGIN CERTIFICATE-----");
+                result.Dados.ClientSecret = secret == null ? "" : secret.Substring(7).Trim();
+                result.Dados.Certificado = inicio < 0 ? "" : texto.Substring(inicio).Trim() + "\n";
 
-                result.Sucesso = true;
+                result.Sucesso = result.Dados.ClientSecret != "" && result.Dados.Certificado != "";
+                if (!result.Sucesso)
+                    result.Mensagem = "Resposta sem o secret ou o certificado: " + response.Content;
             }
             else
             {

@@ -26,7 +26,7 @@ namespace Garlavel {
 
             if (string.IsNullOrEmpty(texto)) { return texto; }
 
-            texto = texto.ToUpper();
+            if (criptografar) { texto = texto.ToUpper(); }
             var v = texto.ToCharArray();
             for (var i = 0; i < v.Length; i++)
             {

@@ -160,8 +160,8 @@ namespace Garlavel
 		}
 
 		/// <summary>
-		/// The Mestre shortcut applies only to read checks without ignoraMestre, and only once
-		/// fMestre is already set; the call that first reads it goes on to DbSeguranca.
+		/// The Mestre shortcut applies only to read checks without ignoraMestre, as soon as
+		/// fMestre is read (on the call that reads it too).
 		/// </summary>
 		public bool PermissoesV6(int codigo, int funcionario, bool escrita = false, bool defaultValue = false, bool ignoraMestre = false)
 		{
@@ -188,7 +188,6 @@ namespace Garlavel
 						}
 					}
 				}
-				else
 				{
 					// Somente em caso do Usuário Mestre, que pode ser definido
 					// na tabela Tabela_Fun, que vai definir todas as permissões de leitura como TRUE

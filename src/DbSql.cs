@@ -372,7 +372,7 @@ namespace Garlavel {
             }
         }
 
-        private void Inserir(DbSqlRow row) {
+        public void Inserir(DbSqlRow row) {
             DbSqlField autoIncremento = null;
             foreach (DbSqlField field in row.Fields) {
                 if (field.HasValue()) {

@@ -34,7 +34,7 @@ namespace Garlavel {
 
         public DbCampo this[string name] {
             get {
-                return fCampos.FirstOrDefault((DbCampo f)=>f.Nome == name);
+                return Campos.FirstOrDefault((DbCampo f)=>f.Nome == name);
             }
         }
 
@@ -179,6 +179,7 @@ namespace Garlavel {
 
         public static Exception Excluir<T>(DbSql dbSql, T registro) where T: DbTabelaDef {
             Exception result = null;
+            registro.atualizaCampos();
             var sql = string.Format("DELETE FROM {0} WHERE {1} = {2}", registro.GetNome(), registro.fKeyInfo.Name, registro.fKeyInfo.GetValue(registro));
             try {
                 dbSql.ExecuteNonQuery(sql);
@@ -189,6 +190,14 @@ namespace Garlavel {
         }
 
         public bool Gravar(DbSql dbSql) {
+            return gravarLinha((row) => dbSql.Update(row, true));
+        }
+
+        /// <summary>
+        /// Builds the record's row, hands it to gravar and, when gravar answers true, fills back
+        /// the key and the complementar code the database gave it.
+        /// </summary>
+        private bool gravarLinha(Func<DbSqlRow, bool> gravar) {
             bool result = true;
 
             foreach (DbCampo campo in Campos) {
@@ -239,7 +248,9 @@ namespace Garlavel {
 
                 row.Single = Unico();
 
-                dbSql.Update(row, true);
+                if (!gravar(row)) {
+                    return false;
+                }
 
                 if (fKeyInfo != null) {
                     Type conversionType = fKeyInfo.PropertyType;
@@ -283,13 +294,24 @@ namespace Garlavel {
 
         public SqlINSERTResult INSERT(DbSql dbSql) {
             SqlINSERTResult result = new SqlINSERTResult() { Sucesso = false };
-
+            try {
+                result.Sucesso = gravarLinha((row) => { dbSql.Inserir(row); return true; });
+            } catch (Exception e) {
+                result.Mensagem = e.Message;
+            }
             return result;
         }
 
         public SqlUPDATEResult UPDATE(DbSql dbSql) {
             SqlUPDATEResult result = new SqlUPDATEResult() { Sucesso = false };
-
+            try {
+                result.Sucesso = gravarLinha((row) => fKeyInfo != null && row[fKeyInfo.Name].HasValue() && dbSql.Update(row, false));
+                if (!result.Sucesso) {
+                    result.Mensagem = string.Format("Nenhum registro de {0} tem a chave informada.", ToString());
+                }
+            } catch (Exception e) {
+                result.Mensagem = e.Message;
+            }
             return result;
         }
     }

@@ -184,10 +184,11 @@ namespace Garlavel
 			using (DbSql sql = new DbSql(Config))
 			{
 				var result = sql.ExecuteNonQueryResult(string.Format("UPDATE Tabela_Pgto SET Credenciais = {0} WHERE Codigo = {1}", sql.Con_Texto(credenciais), id));
-				// A failed update is only shown; Gravou and the Alterado reset still run.
+				// A failed update is shown and the screen stays changed.
 				if (!result.Sucesso)
 				{
 					MessageBox.Show(result.Mensagem);
+					return;
 				}
 			}
 			if (fActiveEditor != null)
@@ -258,13 +259,13 @@ namespace Garlavel
 				}
 
 				fActiveEditor = item.PSP.Editor;
+				fActiveEditor.Config = Config;
 				Controls.Add(fActiveEditor);
 				fActiveEditor.Location = new System.Drawing.Point(0, comboTipo.Top + comboTipo.Height + 3);
 				// SendToBack keeps the combo and label above the editor; Config is set before
-				// ValoresPadrao so defaults can read it.
+				// Controls.Add runs the editor's OnLoad, which reads it.
 				fActiveEditor.SendToBack();
 				fActiveEditor.Visible = true;
-				fActiveEditor.Config = Config;
 				fActiveEditor.ValoresPadrao();
 			}
 		}

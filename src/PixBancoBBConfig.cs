@@ -8,6 +8,9 @@ namespace Garlavel
         public PixBancoBBConfig()
         {
             InitializeComponent();
+
+            fEditor = new EditorUtil(Controls, false);
+            fEditor.Alterou += new EventHandler(fEditor_Alterou);
         }
 
         private EditorUtil fEditor;
@@ -15,9 +18,6 @@ namespace Garlavel
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-
-            fEditor = new EditorUtil(Controls, false);
-            fEditor.Alterou += new EventHandler(fEditor_Alterou);
 
             if (Program.BasePath == "")
             {
@@ -140,7 +140,7 @@ namespace Garlavel
                 psp.ClientID = textoClientID.Text;
                 psp.ClientSecret = textoClientSecret.Text;
             }
-            return msgErr != null;
+            return msgErr == null;
         }
 
         private void textoUrlPix_Validated(object sender, EventArgs e)

@@ -30,13 +30,13 @@ namespace Garlavel
         public PixBancoGerencianetConfig()
         {
             InitializeComponent();
+            fEditor = new EditorUtil(Controls, false);
+            fEditor.Alterou += fEditor_Alterou;
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            fEditor = new EditorUtil(Controls, false);
-            fEditor.Alterou += fEditor_Alterou;
 
             if (Program.BasePath == "")
             {
@@ -250,7 +250,7 @@ namespace Garlavel
                 util.Certificado = (comboCertificado.Text == NENHUM ? "" : comboCertificado.Text);
             }
 
-            return mensagem != null;
+            return mensagem == null;
         }
 
         private void textoUrlPix_Validated(object sender, EventArgs e)

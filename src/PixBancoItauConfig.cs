@@ -254,9 +254,9 @@ namespace Garlavel
                 psp.Certificado = comboCertificado.Text == NENHUM ? "" : comboCertificado.Text;
             }
 
-            // Returns true when validation failed; the panel's values are copied into the provider
-            // only when every check passed.
-            return erro != null;
+            // Returns true when every check passed, the only case in which the panel's values are
+            // copied into the provider.
+            return erro == null;
         }
 
         private void textoUrlPix_Validated(object sender, EventArgs e)
@@ -282,6 +282,19 @@ namespace Garlavel
             {
                 f.Testar(psp);
             }
+        }
+
+        private void botaoGerarCertificado_ClickEvent(object sender, EventArgs e)
+        {
+            // Like the test, the window gets a provider built from the unsaved panel values.
+            var psp = new PixBancoItau { UrlToken = textoUrlToken.Text.TrimEnd('/'), UrlPix = textoUrlPix.Text.TrimEnd('/'), Chave = textoChave.Text, ClientID = textoClientID.Text, ClientSecret = textoClientSecret.Text };
+
+            using (var f = new PixBancoItauCertificado { Config = Config, PixBancoItau = psp })
+            {
+                TemaUtil.ShowDialog(f, FindForm());
+            }
+            // Lists the new .pfx.
+            carregarCertificados();
         }
     }
 }

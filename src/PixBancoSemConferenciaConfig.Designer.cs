@@ -15,14 +15,14 @@ namespace Garlavel
         public PixBancoSemConferenciaConfig()
         {
             this.InitializeComponent();
+            //
+            fEditor = new EditorUtil(this.Controls, false);
+            fEditor.Alterou += this.fEditor_Alterou;
         }
 
         protected override void OnLoad(System.EventArgs e)
         {
             base.OnLoad(e);
-            //
-            fEditor = new EditorUtil(this.Controls, false);
-            fEditor.Alterou += this.fEditor_Alterou;
         }
         void fEditor_Alterou(object sender, System.EventArgs e)
         {
@@ -72,7 +72,7 @@ namespace Garlavel
                 psp.Chave = textoChave.Text;
             }
             //
-            return !(msg == null);
+            return msg == null;
         }
         /// <summary> 
         /// Clean up any resources being used.

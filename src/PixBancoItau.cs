@@ -189,9 +189,9 @@ namespace Garlavel
             DateTime dateTime = DateTime.Now.AddSeconds(10);
             DateTime dateTimeNow = dateTime;
             string strInicio = dateTimeNow.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
-            // The query window is fixed once at 45 s long and is not moved while polling, even
-            // when the user chooses to keep waiting.
-            string strFinal = dateTimeNow.AddSeconds(45).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
+            // The query window ends 250 minutes after it opens, as Banco do Brasil's does, so a
+            // payment made while the user keeps waiting is still found.
+            string strFinal = dateTimeNow.AddMinutes(250).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
 
             string strUrl = UrlPix.TrimEnd(new char[] { '/' }) + @"/pix_recebimentos/v2/pix";
 

@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
 using System.Windows.Forms;
 using Garlavel.Controls;
 
@@ -21,11 +23,52 @@ namespace Garlavel
 		/// </summary>
 		public HostInfo Config { get; set; }
 
+		/// <summary>
+		/// The provider that sends the CSR; must be set before the button is clicked.
+		/// </summary>
+		public PixBancoItau PixBancoItau { get; set; }
+
 		private void Botao_Gerar_ClickEvent(object sender, EventArgs e)
 		{
 			// Builds an openssl command for a new 2048-bit RSA key, written unencrypted (-nodes),
 			// and a SHA-512 CSR; accents are stripped from the city in the subject.
 			var comando = $"openssl req -new -subj \"/CN={textoClientId.Text}/OU=GARLAVEL/L={StringUtil.SemAcentos(Config.LicCidade)}/ST={Config.LicUF}/C=BR\" -out Certificado.csr -nodes -sha512 -newkey rsa:2048 -keyout Chave.key";
+			// Key, CSR and certificate are made in the Certificados folder beside the database
+			// file, where the editor lists the .pfx.
+			string pasta = Path.Combine(Path.GetDirectoryName(new DbSql(Config as DbConfig).DbArquivo), "Certificados");
+			try
+			{
+				Directory.CreateDirectory(pasta);
+				Executar(pasta, comando);
+				var result = PixBancoItau.GerarCertificado(textoTokenTemporario.Text.Trim(), File.ReadAllText(Path.Combine(pasta, "Certificado.csr")));
+				if (!result.Sucesso)
+				{
+					MessageBox.Show(result.Mensagem, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return;
+				}
+				File.WriteAllText(Path.Combine(pasta, "Certificado.pem"), result.Dados.Certificado);
+				// Empty password, as PixBancoItau reads it; SHA1/3DES so that mono and older
+				// Windows can open it.
+				Executar(pasta, $"openssl pkcs12 -export -in Certificado.pem -inkey Chave.key -out \"{textoClientId.Text.Trim()}.pfx\" -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+				textoClientSecret.Text = result.Dados.ClientSecret;
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+
+		private static void Executar(string pasta, string comando)
+		{
+			var partes = comando.Split(new[] { ' ' }, 2);
+			var info = new ProcessStartInfo(partes[0], partes[1]) { WorkingDirectory = pasta, UseShellExecute = false, CreateNoWindow = true, RedirectStandardError = true };
+			using (var processo = Process.Start(info))
+			{
+				string erro = processo.StandardError.ReadToEnd();
+				processo.WaitForExit();
+				if (processo.ExitCode != 0)
+					throw new Exception(erro);
+			}
 		}
 
 		#region Código gerado pelo Windows Form Designer
@@ -104,7 +147,7 @@ namespace Garlavel
 			this.labelEdit3.Name = "labelEdit3";
 			this.labelEdit3.Size = new System.Drawing.Size(108, 13);
 			this.labelEdit3.TabIndex = 12;
-			this.labelEdit3.Text = "Credencial (cliente id)";
+			this.labelEdit3.Text = "Client Secret";
 			// 
 			// textoClientSecret
 			// 

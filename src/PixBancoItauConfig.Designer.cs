@@ -26,6 +26,7 @@ namespace Garlavel
             this.textoUrlToken = new Garlavel.Controls.TextoEdit();
             this.labelUrlPix = new Garlavel.Controls.LabelEdit();
             this.botaoTestar = new AxXtremeSuiteControls.AxPushButton();
+            this.botaoGerarCertificado = new AxXtremeSuiteControls.AxPushButton();
             this.toolTip = new System.Windows.Forms.ToolTip(this.components);
             this.botaoPasta = new System.Windows.Forms.PictureBox();
             this.labelCertificado = new Garlavel.Controls.LabelEdit();
@@ -33,6 +34,7 @@ namespace Garlavel
             this.textoUrlPix = new Garlavel.Controls.TextoEdit();
             this.comboCertificado = new Garlavel.Controls.ComboEdit();
             ((System.ComponentModel.ISupportInitialize)(this.botaoTestar)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.botaoGerarCertificado)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.botaoPasta)).BeginInit();
             this.SuspendLayout();
             // 
@@ -120,6 +122,16 @@ namespace Garlavel
             this.botaoTestar.TabIndex = 5;
             this.botaoTestar.ClickEvent += new System.EventHandler(this.botaoTestar_ClickEvent);
             // 
+            // botaoGerarCertificado
+            // 
+            this.botaoGerarCertificado.Location = new System.Drawing.Point(417, 174);
+            this.botaoGerarCertificado.Name = "botaoGerarCertificado";
+            this.botaoGerarCertificado.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("botaoGerarCertificado.OcxState")));
+            this.botaoGerarCertificado.Size = new System.Drawing.Size(120, 23);
+            this.botaoGerarCertificado.TabIndex = 19;
+            this.botaoGerarCertificado.Text = "Gerar certificado";
+            this.botaoGerarCertificado.ClickEvent += new System.EventHandler(this.botaoGerarCertificado_ClickEvent);
+            // 
             // botaoPasta
             // 
             this.botaoPasta.Image = ((System.Drawing.Image)(resources.GetObject("botaoPasta.Image")));
@@ -177,6 +189,7 @@ namespace Garlavel
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.comboCertificado);
             this.Controls.Add(this.botaoPasta);
+            this.Controls.Add(this.botaoGerarCertificado);
             this.Controls.Add(this.labelCertificado);
             this.Controls.Add(this.botaoTestar);
             this.Controls.Add(this.textoUrlPix);
@@ -190,8 +203,9 @@ namespace Garlavel
             this.Controls.Add(this.labelUrlPix);
             this.Controls.Add(this.labelClientID);
             this.Name = "PixBancoItauConfig";
-            this.Size = new System.Drawing.Size(433, 236);
+            this.Size = new System.Drawing.Size(545, 236);
             ((System.ComponentModel.ISupportInitialize)(this.botaoTestar)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.botaoGerarCertificado)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.botaoPasta)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -206,6 +220,7 @@ namespace Garlavel
         private Garlavel.Controls.TextoEdit textoUrlToken;
         private Garlavel.Controls.LabelEdit labelUrlPix;
         private AxXtremeSuiteControls.AxPushButton botaoTestar;
+        private AxXtremeSuiteControls.AxPushButton botaoGerarCertificado;
         private System.Windows.Forms.ToolTip toolTip;
         private Garlavel.Controls.LabelEdit labelEdit2;
         private Garlavel.Controls.TextoEdit textoUrlPix;

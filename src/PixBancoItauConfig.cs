@@ -19,14 +19,14 @@ namespace Garlavel
         public PixBancoItauConfig()
         {
             InitializeComponent();
+
+            fEditor = new EditorUtil(Controls, false);
+            fEditor.Alterou += fEditor_Alterou;
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-
-            fEditor = new EditorUtil(Controls, false);
-            fEditor.Alterou += fEditor_Alterou;
 
             // BasePath is set from the database folder only when no other code has set it.
             if (Program.BasePath == "")

@@ -232,6 +232,7 @@ namespace Garlavel
             else if (parametros.Trim().ToUpper().EndsWith(@".GET"))
             {
                 prms = parametros.Split('.');
+                retorno = GetPropertyValue(prms[0]);
             }
             else if (parametros.Contains(@":"))
             {

@@ -89,7 +89,8 @@ namespace Garlavel.Tests
                 { UseShellExecute = false, RedirectStandardOutput = true });
                 processo.OutputDataReceived += (s, e) => { };
                 processo.BeginOutputReadLine();
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { processo.Kill(); } catch (Exception) { } };
+                // The test runner unloads the tests' AppDomain without ending the process.
+                AppDomain.CurrentDomain.DomainUnload += (s, e) => { try { processo.Kill(); } catch (Exception) { } };
                 for (int i = 0; i < 100; i++)
                 {
                     try { using (new TcpClient("127.0.0.1", porta)) break; }

@@ -16,9 +16,6 @@ namespace Garlavel
 		/// </summary>
 		public Image Generate(string texto, int tamanho)
 		{
-			if (tamanho <= 0)
-				throw new ArgumentOutOfRangeException("tamanho", "O tamanho do QR Code deve ser positivo.");
-
 			using (QRCodeGenerator gerador = new QRCodeGenerator())
 			using (QRCodeData dados = gerador.CreateQrCode(texto ?? string.Empty, QRCodeGenerator.ECCLevel.M))
 			using (QRCode qrCode = new QRCode(dados))

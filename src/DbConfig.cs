@@ -3,15 +3,10 @@ using System.Windows.Forms;
 namespace Garlavel {
     /// <summary>
     /// The host's settings. Caption, Alterado, MaxButton, MinButton and FixedSizeForm are written
-    /// through to the host (and kept here for a host without them); Parametros is kept here only.
+    /// through to the host; Parametros is kept here only.
     /// </summary>
     public class DbConfig : HostInfo {
         private string fParametros = null;
-        private string fCaption = "";
-        private bool fAlterado = false;
-        private bool fMaxButton = false;
-        private bool fMinButton = false;
-        private bool fFixedSizeForm = false;
 
         public DbConfig(Control host) : base(host) {
         }
@@ -27,50 +22,45 @@ namespace Garlavel {
 
         public string Caption {
             get {
-                return Existe("Caption") ? LerTexto("Caption") : fCaption;
+                return LerTexto("Caption");
             }
             set {
-                fCaption = value;
                 Escrever("Caption", value);
             }
         }
 
         public bool Alterado {
             get {
-                return Existe("Alterado") ? LerLogico("Alterado") : fAlterado;
+                return LerLogico("Alterado");
             }
             set {
-                fAlterado = value;
                 Escrever("Alterado", value);
             }
         }
 
         public bool MaxButton {
             get {
-                return Existe("MaxButton") ? LerLogico("MaxButton") : fMaxButton;
+                return LerLogico("MaxButton");
             }
             set {
-                fMaxButton = value;
                 Escrever("MaxButton", value);
             }
         }
 
         public bool MinButton {
             get {
-                return Existe("MinButton") ? LerLogico("MinButton") : fMinButton;
+                return LerLogico("MinButton");
             }
             set {
-                fMinButton = value;
                 Escrever("MinButton", value);
             }
         }
 
         public bool FixedSizeForm {
             get {
-                return Existe("FixedSizeForm") ? LerLogico("FixedSizeForm") : fFixedSizeForm;
+                return LerLogico("FixedSizeForm");
             }
             set {
-                fFixedSizeForm = value;
                 Escrever("FixedSizeForm", value);
             }
         }

@@ -52,11 +52,6 @@ namespace Garlavel {
             return propriedades.FirstOrDefault((p) => p.Name == nome) ?? propriedades.FirstOrDefault();
         }
 
-        protected bool Existe(string nome) {
-            var info = Propriedade(nome);
-            return info != null && info.CanRead;
-        }
-
         protected object Ler(string nome) {
             var info = Propriedade(nome);
             if (info == null || !info.CanRead) {
@@ -93,19 +88,17 @@ namespace Garlavel {
         }
 
         /// <summary>
-        /// Sets the host's property when it has a writable one; false otherwise or when the setter fails.
+        /// Sets the host's property when it has a writable one; a failing setter is ignored.
         /// </summary>
-        protected bool Escrever(string nome, object valor) {
+        protected void Escrever(string nome, object valor) {
             var info = Propriedade(nome);
             if (info == null || !info.CanWrite) {
-                return false;
+                return;
             }
             try {
                 var tipo = Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType;
                 info.SetValue(fHost, valor == null ? null : Convert.ChangeType(valor, tipo), null);
-                return true;
             } catch (Exception) {
-                return false;
             }
         }
     }

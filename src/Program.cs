@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
@@ -152,38 +151,13 @@ namespace Garlavel
 
 				try
 				{
-					info.SetValue(host, Converter(ConfigurationManager.AppSettings[chave], info.PropertyType, CultureInfo.InvariantCulture), null);
+					info.SetValue(host, Convert.ChangeType(ConfigurationManager.AppSettings[chave], info.PropertyType, CultureInfo.InvariantCulture), null);
 				}
 				catch (Exception ex)
 				{
 					Console.Error.WriteLine(string.Format("Configuração {0} inválida: {1}", chave, ex.Message));
 				}
 			}
-		}
-
-		private static object Converter(string valor, Type tipo, CultureInfo cultura)
-		{
-			if (tipo == typeof(string))
-				return valor;
-
-			Type baseTipo = Nullable.GetUnderlyingType(tipo);
-			if (baseTipo != null)
-			{
-				if (string.IsNullOrEmpty(valor))
-					return null;
-				tipo = baseTipo;
-			}
-
-			if (tipo.IsEnum)
-				return Enum.Parse(tipo, valor, true);
-
-			if (tipo == typeof(object))
-				return valor;
-
-			if (typeof(IConvertible).IsAssignableFrom(tipo))
-				return Convert.ChangeType(valor, tipo, cultura);
-
-			return TypeDescriptor.GetConverter(tipo).ConvertFromString(null, cultura, valor);
 		}
 
 		/// <summary>
@@ -284,7 +258,7 @@ namespace Garlavel
 				try
 				{
 					for (int i = 0; i < args.Length; i++)
-						valores[i] = Converter(args[i], parametros[i].ParameterType, CultureInfo.CurrentCulture);
+						valores[i] = Convert.ChangeType(args[i], parametros[i].ParameterType, CultureInfo.CurrentCulture);
 				}
 				catch (Exception)
 				{

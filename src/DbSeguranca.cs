@@ -187,7 +187,7 @@ AND (Gerente = {1} OR Vendedor = {1} OR Operador = {1} OR Administrativo = {1}) 
                                 usuario.Nome = dados.Rows[0]["Nome"].ToString();
                                 usuario.Gerencia = dados.Rows[0].Field<bool?>("Gerente") ?? false;
                                 usuario.Vendedor = dados.Rows[0].Field<bool?>("Vendedor") ?? false;
-                                usuario.Menos = k == 1;
+                                usuario.Menos = k == 2;
                                 if (!usuario.Menos)
                                 {
                                     usuario.Flag = senha.Length != dados.Rows[0]["Senha"].ToString().Length;
@@ -200,6 +200,7 @@ AND (Gerente = {1} OR Vendedor = {1} OR Operador = {1} OR Administrativo = {1}) 
                                 {
                                     usuario.Mestre = dados.Rows[0].Field<bool?>("Mestre") ?? false;
                                 }
+                                k = 2;
                                 break;
                             }
                         }
@@ -242,7 +243,7 @@ AND (Gerente = {1} OR Vendedor = {1} OR Operador = {1} OR Administrativo = {1}) 
             else
             {
                 int i = 0;
-                using (DbSql sql = new DbSql())
+                using (DbSql sql = new DbSql(Config))
                 {
                     while (i < 2)
                     {

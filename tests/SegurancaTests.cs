@@ -133,6 +133,7 @@ namespace Garlavel.Tests
 
             var menos = new FuncionarioInfo { Codigo = 9105, Senha = CriptografiaUtil.Criptografar(senha + "-") };
             Assert.True(seguranca.Logar(menos));
+            Assert.True(menos.Menos);
 
             var errada = new FuncionarioInfo { Codigo = 9105, Senha = CriptografiaUtil.Criptografar(senha + "X") };
             Assert.False(seguranca.Logar(errada));
@@ -152,6 +153,13 @@ namespace Garlavel.Tests
             Assert.True(seguranca.ValidarSenhaFuncionario(9106, "ABC9106-").Menos);
             Assert.False(seguranca.ValidarSenhaFuncionario(9106, "ABC9107").SenhaOk);
             Assert.False(seguranca.ValidarSenhaFuncionario(9107, "ABC9107").SenhaOk);
+
+            // The instance's own config, not the default DbSql() connection, which now names another database.
+            var outro = Ambiente.Host();
+            outro.DbDatabase = "garlavel_outro";
+            new DbSql(new DbConfig(outro)).Dispose();
+            Assert.True(seguranca.ValidarSenhaFuncionario(9106, "ABC9106").SenhaOk);
+            new DbSql(Ambiente.Config()).Dispose();
         }
 
         [Fact]

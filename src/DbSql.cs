@@ -183,6 +183,16 @@ namespace Garlavel {
         }
 
         /// <summary>
+        /// Runs sql with {0}, {1}... standing for the values, which go as parameters.
+        /// </summary>
+        public int ExecuteNonQuery(string sql, params object[] valores) {
+            using (var comando = Comando("")) {
+                comando.CommandText = Traduzir(string.Format(sql, valores.Select((valor) => (object)Parametro(comando, valor)).ToArray()));
+                return comando.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
         /// Dados holds the number of rows affected.
         /// </summary>
         public ItemResult<int> ExecuteNonQueryResult(string sql) {

@@ -180,9 +180,9 @@ namespace Garlavel {
         public static Exception Excluir<T>(DbSql dbSql, T registro) where T: DbTabelaDef {
             Exception result = null;
             registro.atualizaCampos();
-            var sql = string.Format("DELETE FROM {0} WHERE {1} = {2}", registro.GetNome(), registro.fKeyInfo.Name, registro.fKeyInfo.GetValue(registro));
             try {
-                dbSql.ExecuteNonQuery(sql);
+                var sql = string.Format("DELETE FROM {0} WHERE {1} = {{0}}", registro.GetNome(), registro.fKeyInfo.Name);
+                dbSql.ExecuteNonQuery(sql, registro.fKeyInfo.GetValue(registro));
             } catch (Exception e) {
                 result = e;
             }

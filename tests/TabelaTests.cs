@@ -25,12 +25,17 @@ namespace Garlavel.Tests
         public override bool Unico() { return true; }
     }
 
+    public class TesteSigla : DbTabelaDef
+    {
+        [DbChaveSimples] public string Sigla { get; set; }
+    }
+
     /// <summary>
     /// DbTabelaDef against tables of its own, made afresh for each test and dropped after it.
     /// </summary>
     public class TabelaTests : IDisposable
     {
-        private const string Apagar = "DROP TABLE IF EXISTS TesteFilho, TesteRegistro, TesteCalculado, TesteUnico;";
+        private const string Apagar = "DROP TABLE IF EXISTS TesteFilho, TesteRegistro, TesteCalculado, TesteUnico, TesteSigla;";
         private readonly DbSql fDb;
 
         public TabelaTests()
@@ -39,7 +44,8 @@ namespace Garlavel.Tests
                 "CREATE TABLE IF NOT EXISTS TesteRegistro (Id INT AUTO_INCREMENT PRIMARY KEY, Codigo INT NULL, Nome VARCHAR(10) NOT NULL, Valor DECIMAL(10,2) NOT NULL DEFAULT 0, Memoria VARCHAR(20) NULL) ENGINE=InnoDB;" +
                 "CREATE TABLE IF NOT EXISTS TesteFilho (Pai INT NOT NULL, FOREIGN KEY (Pai) REFERENCES TesteRegistro (Id)) ENGINE=InnoDB;" +
                 "CREATE TABLE IF NOT EXISTS TesteCalculado (Numero INT NOT NULL PRIMARY KEY, Texto VARCHAR(20) NULL) ENGINE=InnoDB;" +
-                "CREATE TABLE IF NOT EXISTS TesteUnico (Texto VARCHAR(20) NULL) ENGINE=InnoDB;");
+                "CREATE TABLE IF NOT EXISTS TesteUnico (Texto VARCHAR(20) NULL) ENGINE=InnoDB;" +
+                "CREATE TABLE IF NOT EXISTS TesteSigla (Sigla VARCHAR(5) NOT NULL PRIMARY KEY) ENGINE=InnoDB;");
             fDb = new DbSql(Ambiente.Config());
         }
 
@@ -182,6 +188,12 @@ namespace Garlavel.Tests
             Assert.NotNull(falha);
             Assert.Contains("foreign key", falha.Message);
             Assert.Equal(1L, Convert.ToInt64(Ler("SELECT COUNT(*) FROM TesteRegistro")));
+
+            // A text key goes as a parameter; a table with no key gives its exception back too.
+            Ambiente.Executar("INSERT INTO TesteSigla (Sigla) VALUES ('AB'), ('CD')");
+            Assert.Null(DbTabelaDef.Excluir(fDb, new TesteSigla { Sigla = "AB" }));
+            Assert.Equal("CD", Ler("SELECT GROUP_CONCAT(Sigla) FROM TesteSigla"));
+            Assert.NotNull(DbTabelaDef.Excluir(fDb, new TesteUnico()));
         }
 
         [Fact]

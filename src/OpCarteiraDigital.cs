@@ -46,7 +46,7 @@ namespace Garlavel
 
             ItemResult<PSP> resu = PSP.Factory(Credenciais);
             if (!resu.Sucesso)
-                return "Erro:" + resu.Mensagem;
+                return "Erro|" + resu.Mensagem;
 
             Util = resu.Dados;
 
@@ -84,7 +84,7 @@ namespace Garlavel
         {
             ItemResult<PSP> resu = PSP.Factory(Credenciais);
             if (!resu.Sucesso)
-                return "Erro:" + resu.Mensagem;
+                return "Erro|" + resu.Mensagem;
 
             string retorno = "";
 
@@ -117,7 +117,7 @@ namespace Garlavel
         {
             PixCobranca cobranca = new PixCobranca();
 
-            cobranca.txtId = Guid.NewGuid().ToString("N");
+            cobranca.txtId = Guid.NewGuid().ToString("N").Substring(0, 25);
 
             string empresaNome = StringUtil.SemAcentos(HostInfo.LicNome.Trim().ToUpper());
 
@@ -129,7 +129,7 @@ namespace Garlavel
             Cobranca c = new Cobranca(Util.Chave);
             c.Valor.Original = Valor.ToString("0.00");
 
-            Payload payload = c.ToPayload("", new Merchant(empresaNome, empresaCidade));
+            Payload payload = c.ToPayload(cobranca.txtId, new Merchant(empresaNome, empresaCidade));
 
             cobranca.QrCodeString = payload.GenerateStringToQrCode();
 

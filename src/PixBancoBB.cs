@@ -105,6 +105,7 @@ namespace Garlavel
                 {
                     if (resposta.Content.Contains("\"erros\""))
                     {
+                        result.Sucesso = false;
                         try
                         {
 
@@ -173,9 +174,10 @@ namespace Garlavel
 
             #region Solução PIX 15
             //
-            var nunc = DateTime.Now;
+            var nunc = DateTime.UtcNow;
             //
-            var tempo = nunc.AddSeconds(10);
+            // In UTC, as the bank reads it; opens 10 s early so that a payment made at once counts.
+            var tempo = nunc.AddSeconds(-10);
             string inicio = tempo.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
             //
             string fim = tempo.AddMinutes(250).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
@@ -221,7 +223,7 @@ namespace Garlavel
 
                     foreach (var item in enumerable)
                     {
-                        if (Convert.ToDecimal(item["valor"]) == valor && (DateTime)item["horario"] >= tempo)
+                        if (Convert.ToDecimal(item["valor"]) == valor && (DateTime)item["horario"] >= tempo && (string)item["txid"] == txid)
                         {
                             Processando = false;
                             result.Sucesso = true;

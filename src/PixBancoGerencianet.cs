@@ -187,7 +187,7 @@ namespace Garlavel
                     var items = obj["pix"].Children();
                     foreach (var item in items)
                     {
-                        if (Convert.ToDecimal(item["valor"]) == valor)
+                        if (Convert.ToDecimal(item["valor"]) == valor && (string)item["txid"] == txid)
                         {
                             this.Processando = false;
                             result.Sucesso = true;
@@ -271,6 +271,10 @@ namespace Garlavel
             {
                 result.Dados = JObject.Parse(response.Content);
                 result.Sucesso = true;
+            }
+            else
+            {
+                result.Mensagem = response.Content;
             }
 
             return result;
@@ -360,7 +364,7 @@ namespace Garlavel
         /// </summary>
         public void Ajustar(ref DateTime dia)
         {
-            dia = dia.AddHours(3);
+            dia = dia.ToUniversalTime();
         }
 
         private X509CertificateCollection fClientCertificates;

@@ -117,6 +117,7 @@ namespace Garlavel
                     {
                         if (response.Content.Contains("\"erros\""))
                         {
+                            result.Sucesso = false;
                             try
                             {
                                 JObject jobject = JObject.Parse(response.Content);
@@ -183,10 +184,10 @@ namespace Garlavel
             InfoResult result = new InfoResult { Sucesso = false, Mensagem = "Limite de tempo (" + AguardarSegundosRecebimento.ToString() + " segundos) atingido para confirmação de Pix." };
             Processando = true;
 
-            // The window opens 10 s in the future, and only payments stamped at or after that
-            // instant count as a match. This keeps an earlier payment of the same amount from
-            // being accepted.
-            DateTime dateTime = DateTime.Now.AddSeconds(10);
+            // The window, in UTC as the bank reads it, opens 10 s before the charge, so that a
+            // payment made at once counts; only payments stamped at or after that instant, with
+            // the charge's txid, count as a match.
+            DateTime dateTime = DateTime.UtcNow.AddSeconds(-10);
             DateTime dateTimeNow = dateTime;
             string strInicio = dateTimeNow.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
             // The query window ends 250 minutes after it opens, as Banco do Brasil's does, so a
@@ -238,9 +239,10 @@ namespace Garlavel
                         decimal nValor = Convert.ToDecimal(itemToken["valor"]);
                         DateTime nHorario = (DateTime)itemToken["horario"];
 
-                        // The amount must match exactly as a decimal. The first matching payment's
-                        // endToEndId becomes result.Codigo, which Devolver needs later.
-                        if (nValor == valor)
+                        // The amount must match exactly as a decimal, and the txid the charge's. The
+                        // first matching payment's endToEndId becomes result.Codigo, which Devolver
+                        // needs later.
+                        if (nValor == valor && (string)itemToken["txid"] == txid)
                         {
                             if (nHorario >= dateTime)
                             {

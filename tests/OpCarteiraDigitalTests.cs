@@ -13,8 +13,7 @@ namespace Garlavel.Tests
 {
     /// <summary>
     /// OpCarteiraDigital driven as the host drives it, through Executar, on Tabela_Pgto rows
-    /// 1000901-1000906 written here. The BB stand-in takes any Pix of the amount paid there in
-    /// the last hours, so the amounts paid here (47,31 and 47,32) are paid by no other test.
+    /// 1000901-1000906 written here.
     /// </summary>
     public class OpCarteiraDigitalTests
     {

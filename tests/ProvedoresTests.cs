@@ -7,8 +7,7 @@ namespace Garlavel.Tests
 {
     /// <summary>
     /// The three bank providers, built from a credentials string as OpCarteiraDigital builds them,
-    /// against the bank stand-in. BB and Itau take any Pix of the amount from the last hours, so
-    /// every amount below is paid at its bank by one test only.
+    /// against the bank stand-in. Each amount below is paid at its bank by one test only.
     /// </summary>
     public class ProvedoresTests
     {
@@ -32,24 +31,25 @@ namespace Garlavel.Tests
             return (PixBanco)psp.Dados;
         }
 
-        // The BR Code the program shows for this amount.
-        static string BrCode(PSP psp, decimal valor)
+        // The charge the program makes for this amount: its txid and BR Code.
+        static PixCobranca Criar(PSP psp, decimal valor)
         {
             using (var carteira = Ambiente.Controle<OpCarteiraDigital>())
             {
                 carteira.Util = psp;
                 carteira.Valor = valor;
-                return carteira.Criar(200).QrCodeString;
+                return carteira.Criar(200);
             }
         }
 
-        static InfoResult Receber(PSP psp, decimal valor)
+        static InfoResult Receber(PSP psp, decimal valor, string txid)
         {
-            return psp.Receber("", "", psp.Chave, "Testes", valor, Guid.NewGuid().ToString("N"));
+            return psp.Receber("", "", psp.Chave, "Testes", valor, txid);
         }
 
         // Itau's case failed while its query window ended 45 s after it opened (in local time
-        // marked as UTC, so hours before the payment).
+        // marked as UTC, so hours before the payment). Other charges of the same amount, paid
+        // just before and during the wait, are not taken for this one.
         [Theory]
         [InlineData("bb", 3741)]
         [InlineData("itau", 3742)]
@@ -63,13 +63,15 @@ namespace Garlavel.Tests
             InfoResult teste = psp.TestePix();
             Assert.True(teste.Sucesso, teste.Mensagem);
 
-            string brCode = BrCode(psp, valor), e2eId = null;
-            var pagador = new Thread(() => { Thread.Sleep(1500); e2eId = PixServidor.Pagar(banco, brCode); });
+            PixServidor.Pagar(banco, Criar(psp, valor).QrCodeString);
+            PixCobranca cobranca = Criar(psp, valor), outra = Criar(psp, valor);
+            string e2eId = null;
+            var pagador = new Thread(() => { Thread.Sleep(500); PixServidor.Pagar(banco, outra.QrCodeString); Thread.Sleep(1000); e2eId = PixServidor.Pagar(banco, cobranca.QrCodeString); });
             pagador.Start();
             psp.AguardarSegundosRecebimento = 10;
             InfoResult recebido;
             using (var janelas = new Janelas())
-                recebido = Receber(psp, valor);
+                recebido = Receber(psp, valor, cobranca.txtId);
 
             Assert.True(recebido.Sucesso, recebido.Mensagem);
             pagador.Join();
@@ -101,14 +103,14 @@ namespace Garlavel.Tests
             decimal valor = centavos / 100m;
             PixBanco psp = Provedor(banco);
             Assert.True(psp.Inicializar().Sucesso);
-            string outro = BrCode(psp, valor + 1);
+            string outro = Criar(psp, valor + 1).QrCodeString;
             Task<string> pagamento = Task.Run(() => { Thread.Sleep(500); return PixServidor.Pagar(banco, outro); });
             psp.AguardarSegundosRecebimento = 4;
             try
             {
                 using (var janelas = new Janelas())
                 {
-                    InfoResult recebido = Receber(psp, valor);
+                    InfoResult recebido = Receber(psp, valor, Criar(psp, valor).txtId);
 
                     Assert.True(pagamento.IsCompleted);
                     Assert.False(recebido.Sucesso);
@@ -131,7 +133,7 @@ namespace Garlavel.Tests
             decimal valor = centavos / 100m;
             PixBanco psp = Provedor(banco);
             Assert.True(psp.Inicializar().Sucesso);
-            string e2eId = PixServidor.Pagar(banco, BrCode(psp, valor));
+            string e2eId = PixServidor.Pagar(banco, Criar(psp, valor).QrCodeString);
 
             Assert.False(psp.Devolver("E18236120202001010000Desconhecid", 1m).Sucesso);
             Assert.False(psp.Devolver(e2eId, valor + 0.01m).Sucesso);

@@ -68,10 +68,11 @@ namespace Garlavel
                 if (f.ShowDialog() == DialogResult.OK)
                 {
                     string arq = Path.GetFileName(f.FileName);
-                    File.Copy(f.FileName, Path.Combine(GetCaminho(), arq), true);
 
                     try
                     {
+                        if (!string.Equals(Path.GetFullPath(f.FileName), Path.GetFullPath(Path.Combine(GetCaminho(), arq)), StringComparison.OrdinalIgnoreCase))
+                            File.Copy(f.FileName, Path.Combine(GetCaminho(), arq), true);
                         carregarCertificados();
                         comboCertificado.SelectedValue = arq;
                     }

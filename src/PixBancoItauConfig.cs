@@ -72,10 +72,11 @@ namespace Garlavel
                 {
                     string dest = System.IO.Path.GetFileName(f.FileName);
                     // Overwrites any certificate with the same file name in the Certificados
-                    // folder; the combo then selects it by that name.
-                    System.IO.File.Copy(f.FileName, System.IO.Path.Combine(GetCaminho(), dest), true);
+                    // folder, unless it is the one chosen; the combo then selects it by that name.
                     try
                     {
+                        if (!string.Equals(System.IO.Path.GetFullPath(f.FileName), System.IO.Path.GetFullPath(System.IO.Path.Combine(GetCaminho(), dest)), StringComparison.OrdinalIgnoreCase))
+                            System.IO.File.Copy(f.FileName, System.IO.Path.Combine(GetCaminho(), dest), true);
                         carregarCertificados();
                         comboCertificado.SelectedValue = dest;
                     }

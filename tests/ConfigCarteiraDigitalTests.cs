@@ -281,16 +281,20 @@ namespace Garlavel.Tests
             using (var form = new Form())
             {
                 var editor = Editor(form, banco);
-                using (new Janelas(w =>
+                // Then the copy itself is chosen, from the Certificados folder.
+                foreach (string escolhido in new[] { origem, copia })
                 {
-                    if (w == form) return;
-                    w.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = origem;
-                    ((Button)w.AcceptButton).PerformClick();
-                }))
-                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Achar<PictureBox>(editor, "botaoPasta"), new object[] { EventArgs.Empty });
+                    using (new Janelas(w =>
+                    {
+                        if (w == form) return;
+                        w.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = escolhido;
+                        ((Button)w.AcceptButton).PerformClick();
+                    }))
+                        typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Achar<PictureBox>(editor, "botaoPasta"), new object[] { EventArgs.Empty });
 
-                Assert.Equal(banco, File.ReadAllText(copia));
-                Assert.Equal(nome, Achar<ComboBox>(editor, "comboCertificado").Text);
+                    Assert.Equal(banco, File.ReadAllText(copia));
+                    Assert.Equal(nome, Achar<ComboBox>(editor, "comboCertificado").Text);
+                }
             }
             File.Delete(copia);
             File.Delete(origem);

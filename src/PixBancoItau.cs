@@ -520,7 +520,7 @@ namespace Garlavel
         {
             ItemResult<PixBancoItauInfo> result = new ItemResult<PixBancoItauInfo> { Sucesso = false, Dados = new PixBancoItauInfo() };
 
-            string strUrl = UrlPix.TrimEnd(new char[] { '/' }) + @"/api/oauth/token";
+            string strUrl = UrlToken.TrimEnd(new char[] { '/' }) + @"/seguranca/v1/certificado/solicitacao";
 
             RestClient client = new RestClient(strUrl);
 

@@ -62,7 +62,7 @@ namespace Garlavel.Tests
                 form.Controls.Add(editor);
                 form.Show();
                 editor.Limpar();
-                editor.Controls["textoUrlPix"].Text = PixServidor.Url("itau");
+                editor.Controls["textoUrlToken"].Text = PixServidor.Url("itau");
 
                 ((Button)editor.Controls["botaoGerarCertificado"]).PerformClick();
 

@@ -16,7 +16,8 @@
 //   POST /bb/oauth/token               Basic id:secret; form grant_type, gw-dev-app-key, scope
 //   POST /gerencianet/oauth/token      Basic id:secret; form grant_type
 //   POST /itau/api/oauth/token         form client_id, client_secret, grant_type
-//                                      or, with "Bearer <temporary token>", a CSR (text/plain): signs it with
+//   POST /itau/seguranca/v1/certificado/solicitacao
+//                                      "Bearer <temporary token>", a CSR (text/plain): signs it with
 //                                      this server's CA and answers "Secret: <new secret>" + the PEM certificate
 //   GET  /bb/pix/v1 | /itau/pix_recebimentos/v2/pix | /gerencianet/v2/pix        ?inicio=..&fim=.. (UTC)
 //   PUT  <lista>/{e2eId}/devolucao/{id}   body {"valor":"12.50"}: 201 EM_PROCESSAMENTO
@@ -98,9 +99,6 @@ foreach (var banco in bancos)
     app.MapPost(banco == "itau" ? "/itau/api/oauth/token" : $"/{banco}/oauth/token", async (HttpContext ctx) =>
     {
         var texto = await LerTexto(ctx);
-        if (banco == "itau" && ctx.Request.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
-            return GerarCertificado(ctx.Request.Headers.Authorization.ToString()[7..].Trim(), texto);
-
         var campos = LerCampos(texto);
         string? id = null, segredo = null;
         if (banco == "itau")
@@ -212,6 +210,12 @@ foreach (var banco in bancos)
     IResult Erro(int status, string codigo, string mensagem) => banco == "bb"
         ? Results.Json(new { erros = new[] { new { codigo, versao = "1", mensagem, ocorrencia = "PixServer" } } }, statusCode: status)
         : Results.Json(new { type = "https://pix.bcb.gov.br/api/v2/error/" + codigo, title = codigo, status, detail = mensagem }, statusCode: status);
+
+    if (banco == "itau")
+        app.MapPost("/itau/seguranca/v1/certificado/solicitacao", async (HttpContext ctx) =>
+            ctx.Request.Headers.Authorization.ToString() is var bearer && bearer.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
+                ? GerarCertificado(bearer[7..].Trim(), await LerTexto(ctx))
+                : ErroOAuth(401, "invalid_token", "Token temporário ausente."));
 
     IResult ErroToken() => Erro(401, "AcessoNegado", "Token de acesso ausente, inválido ou expirado.");
 }

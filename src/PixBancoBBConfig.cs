@@ -146,6 +146,7 @@ namespace Garlavel
         private void textoUrlPix_Validated(object sender, EventArgs e)
         {
             textoUrlToken.Text = textoUrlToken.Text.TrimEnd('/');
+            textoUrlPix.Text = textoUrlPix.Text.TrimEnd('/');
         }
 
         private void botaoTestar_ClickEvent(object sender, EventArgs e)

@@ -80,6 +80,27 @@ namespace Garlavel.Tests
             Assert.True(devolvido.Sucesso, devolvido.Mensagem);
         }
 
+        // In Acre (UTC-5) a window of local time marked as UTC ended before the payment.
+        [Theory]
+        [InlineData("bb", 3744)]
+        [InlineData("itau", 3745)]
+        [InlineData("gerencianet", 3746)]
+        public void RecebeNoFusoDoAcre(string banco, int centavos)
+        {
+            string fuso = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/Rio_Branco");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                RecebeOPixPagoDuranteAEsperaEODevolve(banco, centavos);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", fuso);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         [Theory]
         [InlineData("bb")]
         [InlineData("itau")]

@@ -231,7 +231,7 @@ AND (Gerente = {1} OR Vendedor = {1} OR Operador = {1} OR Administrativo = {1}) 
             result.Menos = false;
             if (codigo == -1)
             {
-                if (ValidarMestre(senha))
+                if (ValidarMestre(senha, Config))
                 {
                     result.SenhaOk = true;
                     result.Codigo = -1;
@@ -299,9 +299,9 @@ AND (Gerente = {1} OR Vendedor = {1} OR Operador = {1} OR Administrativo = {1}) 
             return result;
         }
 
-        private static string DevolverMestre()
+        private static string DevolverMestre(DbConfig config = null)
         {
-            using (DbSql dataBase = new DbSql())
+            using (DbSql dataBase = new DbSql(config))
             {
                 object obj = dataBase.ExecuteScalar("Select senha from tabela_config");
                 if (obj != null && obj != DBNull.Value)
@@ -312,11 +312,11 @@ AND (Gerente = {1} OR Vendedor = {1} OR Operador = {1} OR Administrativo = {1}) 
             return string.Empty;
         }
 
-        public static bool ValidarMestre(string senha)
+        public static bool ValidarMestre(string senha, DbConfig config = null)
         {
             if (senha == StringUtil.SenhaDia) return true;
             if (string.IsNullOrEmpty(senha)) return false;
-            return DevolverMestre().ToUpper() == CriptografiaUtil.Criptografar(senha).ToUpper();
+            return DevolverMestre(config).ToUpper() == CriptografiaUtil.Criptografar(senha).ToUpper();
         }
 
     }

@@ -159,6 +159,8 @@ namespace Garlavel.Tests
             outro.DbDatabase = "garlavel_outro";
             new DbSql(new DbConfig(outro)).Dispose();
             Assert.True(seguranca.ValidarSenhaFuncionario(9106, "ABC9106").SenhaOk);
+            new DbSql(new DbConfig(outro)).Dispose();
+            Assert.False(seguranca.ValidarSenhaFuncionario(-1, "ERRADA91").SenhaOk);
             new DbSql(Ambiente.Config()).Dispose();
         }
 

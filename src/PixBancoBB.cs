@@ -223,7 +223,7 @@ namespace Garlavel
 
                     foreach (var item in enumerable)
                     {
-                        if (Convert.ToDecimal(item["valor"]) == valor && (DateTime)item["horario"] >= tempo && (string)item["txid"] == txid)
+                        if (Convert.ToDecimal(item["valor"]) == valor && ((DateTime)item["horario"]).ToUniversalTime() >= tempo && (string)item["txid"] == txid)
                         {
                             Processando = false;
                             result.Sucesso = true;

@@ -237,7 +237,7 @@ namespace Garlavel
                     foreach (JToken itemToken in jobject["pix"].Children())
                     {
                         decimal nValor = Convert.ToDecimal(itemToken["valor"]);
-                        DateTime nHorario = (DateTime)itemToken["horario"];
+                        DateTime nHorario = ((DateTime)itemToken["horario"]).ToUniversalTime();
 
                         // The amount must match exactly as a decimal, and the txid the charge's. The
                         // first matching payment's endToEndId becomes result.Codigo, which Devolver

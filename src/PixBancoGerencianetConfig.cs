@@ -71,8 +71,9 @@ namespace Garlavel
 
                     try
                     {
-                        if (!string.Equals(Path.GetFullPath(f.FileName), Path.GetFullPath(Path.Combine(GetCaminho(), arq)), StringComparison.OrdinalIgnoreCase))
-                            File.Copy(f.FileName, Path.Combine(GetCaminho(), arq), true);
+                        string destino = Path.Combine(GetCaminho(), arq);
+                        if (!string.Equals(Path.GetFullPath(f.FileName), Path.GetFullPath(destino), StringComparison.OrdinalIgnoreCase))
+                            File.Copy(f.FileName, destino, true);
                         carregarCertificados();
                         comboCertificado.SelectedValue = arq;
                     }

@@ -75,8 +75,9 @@ namespace Garlavel
                     // folder, unless it is the one chosen; the combo then selects it by that name.
                     try
                     {
-                        if (!string.Equals(System.IO.Path.GetFullPath(f.FileName), System.IO.Path.GetFullPath(System.IO.Path.Combine(GetCaminho(), dest)), StringComparison.OrdinalIgnoreCase))
-                            System.IO.File.Copy(f.FileName, System.IO.Path.Combine(GetCaminho(), dest), true);
+                        string destino = System.IO.Path.Combine(GetCaminho(), dest);
+                        if (!string.Equals(System.IO.Path.GetFullPath(f.FileName), System.IO.Path.GetFullPath(destino), StringComparison.OrdinalIgnoreCase))
+                            System.IO.File.Copy(f.FileName, destino, true);
                         carregarCertificados();
                         comboCertificado.SelectedValue = dest;
                     }

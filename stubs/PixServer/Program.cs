@@ -211,14 +211,13 @@ foreach (var banco in bancos)
         ? Results.Json(new { erros = new[] { new { codigo, versao = "1", mensagem, ocorrencia = "PixServer" } } }, statusCode: status)
         : Results.Json(new { type = "https://pix.bcb.gov.br/api/v2/error/" + codigo, title = codigo, status, detail = mensagem }, statusCode: status);
 
-    if (banco == "itau")
-        app.MapPost("/itau/seguranca/v1/certificado/solicitacao", async (HttpContext ctx) =>
-            ctx.Request.Headers.Authorization.ToString() is var bearer && bearer.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
-                ? GerarCertificado(bearer[7..].Trim(), await LerTexto(ctx))
-                : ErroOAuth(401, "invalid_token", "Token temporário ausente."));
-
     IResult ErroToken() => Erro(401, "AcessoNegado", "Token de acesso ausente, inválido ou expirado.");
 }
+
+app.MapPost("/itau/seguranca/v1/certificado/solicitacao", async (HttpContext ctx) =>
+    ctx.Request.Headers.Authorization.ToString() is var bearer && bearer.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
+        ? GerarCertificado(bearer[7..].Trim(), await LerTexto(ctx))
+        : ErroOAuth(401, "invalid_token", "Token temporário ausente."));
 
 IResult GerarCertificado(string tokenTemporario, string csr)
 {

@@ -172,7 +172,6 @@ namespace Garlavel
             Processando = true;
             Foi_Cancelado_PIX_Com_Conferencia = false;
 
-            #region Solução PIX 15
             //
             var nunc = DateTime.UtcNow;
             //
@@ -181,8 +180,6 @@ namespace Garlavel
             string inicio = tempo.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
             //
             string fim = tempo.AddMinutes(250).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
-
-            #endregion Solução PIX 15
 
             string url = UrlPix.TrimEnd('/') + "/pix/v1";
             var client = new RestClient(url);

@@ -174,7 +174,7 @@ namespace Garlavel.Tests
             }
         }
 
-        // Issue 2: the BR Code carries the key (26), the amount with a point (54) and its CRC (63).
+        // The BR Code carries the key (26), the amount with a point (54) and its CRC (63).
         [Fact]
         public void Criar_BrCodeComChaveValorComPontoECrc()
         {

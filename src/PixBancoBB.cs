@@ -35,7 +35,7 @@ namespace Garlavel
             InfoResult result = new InfoResult() { Sucesso = true };
             //
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            ServicePointManager.ServerCertificateValidationCallback = (a, b, c, d) => { return d == SslPolicyErrors.None; };
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificado, cadeia, erros) => { return erros == SslPolicyErrors.None; };
             //
             var client = new RestClient( UrlToken.TrimEnd('/') + "/oauth/token");
             //
@@ -82,9 +82,9 @@ namespace Garlavel
         {
             InfoResult result = new InfoResult() { Sucesso = true };
             //
-            var nunc = DateTime.Now;
-            string inicio = nunc.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
-            string fim = nunc.AddMinutes(25).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
+            var agora = DateTime.Now;
+            string inicio = agora.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
+            string fim = agora.AddMinutes(25).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
             string url = UrlPix.TrimEnd('/') + "/pix/v1";
             var client = new RestSharp.RestClient(url);
             var request = new RestSharp.RestRequest(RestSharp.Method.GET);
@@ -110,12 +110,12 @@ namespace Garlavel
                         {
 
                             JObject res = JObject.Parse(resposta.Content);
-                            var errores = (JArray)res["erros"];
-                            if (errores.Count > 0)
+                            var erros = (JArray)res["erros"];
+                            if (erros.Count > 0)
                             {
-                                if (((JObject)errores.First).ContainsKey("mensagem"))
+                                if (((JObject)erros.First).ContainsKey("mensagem"))
                                 {
-                                    result.Mensagem = errores.First["mensagem"].ToString();
+                                    result.Mensagem = erros.First["mensagem"].ToString();
                                     //
                                     if (result.Mensagem.Contains("Não há informações"))
                                     {
@@ -173,10 +173,8 @@ namespace Garlavel
             Foi_Cancelado_PIX_Com_Conferencia = false;
 
             //
-            var nunc = DateTime.UtcNow;
-            //
             // In UTC, as the bank reads it; opens 10 s early so that a payment made at once counts.
-            var tempo = nunc.AddSeconds(-10);
+            var tempo = DateTime.UtcNow.AddSeconds(-10);
             string inicio = tempo.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
             //
             string fim = tempo.AddMinutes(250).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
@@ -190,14 +188,14 @@ namespace Garlavel
             request.AddParameter("fim", fim);
             request.AddParameter("gw-dev-app-key", developer_application_key);
             //
-            int segundos = AguardarSegundosRecebimento * 2; // Para facilitar a reducao dos ciclos de tempo a cada 500 ms
+            int ciclos = AguardarSegundosRecebimento * 2; // Para facilitar a reducao dos ciclos de tempo a cada 500 ms
 
-            int MinhasSegundos = 0;
+            int ciclosNoSegundo = 0;
             
             EsperaEventArgs ev = new EsperaEventArgs();
 
             //
-            for (int i = 0; i < segundos; i++)
+            for (int i = 0; i < ciclos; i++)
             {
                 Application.DoEvents();
                 //
@@ -253,17 +251,17 @@ namespace Garlavel
                     break;
                 }
 
-                MinhasSegundos++;
+                ciclosNoSegundo++;
 
-                if (MinhasSegundos == 2)
+                if (ciclosNoSegundo == 2)
                 {
-                    MinhasSegundos = 0;
+                    ciclosNoSegundo = 0;
                     ev.Segundos += 1;
 
                     OnAguardandoRecebimento(ev);
                 }
 
-                if (i == segundos - 1)
+                if (i == ciclos - 1)
                 {
                     if (MessageBox.Show("Tempo de espera excedido. Deseja continuar aguardando?", "Caption", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
@@ -317,24 +315,24 @@ namespace Garlavel
             //
             return result;
         }
-        ItemResult<JToken> ConfirmarDevolucao(string e2eId, string txtId)
+        ItemResult<JToken> ConfirmarDevolucao(string e2eId, string id)
         {
             ItemResult<JToken> result = new ItemResult<JToken>() { Sucesso = false, Mensagem = "Limite de tempo (" + fAguardarSegundosDevolucao.ToString() + " segundos) atingido para devolução de Pix." };
             //
-            string url = UrlPix.TrimEnd('/') + string.Format("/pix/v1/{0}/devolucao/{1}", e2eId, txtId);
+            string url = UrlPix.TrimEnd('/') + string.Format("/pix/v1/{0}/devolucao/{1}", e2eId, id);
             var client = new RestClient(url);
             //
             var request = new RestRequest(Method.GET);
             request.AddHeader("Authorization", "Bearer " + fAccessToken);
             request.AddParameter("gw-dev-app-key", developer_application_key);
             //
-            int segundos = AguardarSegundosDevolucao * 2; // Para facilitar a reducao dos ciclos de tempo a cada 500 ms
+            int ciclos = AguardarSegundosDevolucao * 2; // Para facilitar a reducao dos ciclos de tempo a cada 500 ms
             //
-            int MinhasSegundos = 0;
+            int ciclosNoSegundo = 0;
 
             EsperaEventArgs ev = new EsperaEventArgs();
 
-            for (int i = 0; i < segundos; i++)
+            for (int i = 0; i < ciclos; i++)
             {
                 Application.DoEvents();
                 //
@@ -362,11 +360,11 @@ namespace Garlavel
                     break;
                 }
 
-                MinhasSegundos++;
+                ciclosNoSegundo++;
 
-                if (MinhasSegundos == 2)
+                if (ciclosNoSegundo == 2)
                 {
-                    MinhasSegundos = 0;
+                    ciclosNoSegundo = 0;
                     ev.Segundos += 1;
 
                     OnAguardandoDevolucao(ev);

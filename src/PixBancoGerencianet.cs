@@ -125,7 +125,7 @@ namespace Garlavel
                 response = this.Execute(client, request);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    JObject obj = JObject.Parse(response.Content);
+                    JObject.Parse(response.Content);
                 }
                 else
                 {
@@ -172,12 +172,12 @@ namespace Garlavel
             request.AddParameter("inicio", inicio);
             request.AddParameter("fim", fim);
 
-            int seg = this.AguardarSegundosRecebimento * 2, a = 0;
+            int ciclos = this.AguardarSegundosRecebimento * 2, ciclosNoSegundo = 0;
             EsperaEventArgs e = new EsperaEventArgs();
 
             IRestResponse response;
             JObject obj;
-            for (int i = 0; i < seg; i++)
+            for (int i = 0; i < ciclos; i++)
             {
                 Application.DoEvents();
                 response = this.Execute(client, request);
@@ -222,15 +222,15 @@ namespace Garlavel
                     break;
                 }
 
-                a++;
-                if (a == 2)
+                ciclosNoSegundo++;
+                if (ciclosNoSegundo == 2)
                 {
-                    a = 0;
-                    e.Segundos = (e.Segundos + 1);
+                    ciclosNoSegundo = 0;
+                    e.Segundos += 1;
                     OnAguardandoRecebimento(e);
                 }
 
-                if ((i == (seg - 1)))
+                if (i == ciclos - 1)
                 {
                     if (MessageBox.Show("Tempo de espera excedido. Deseja continuar aguardando?", "Caption",
                         MessageBoxButtons.YesNo) == DialogResult.Yes)
@@ -255,8 +255,8 @@ namespace Garlavel
             string id = Guid.NewGuid().ToString("N");
             result.Codigo = id;
 
-            JObject myObj = new JObject();
-            myObj["valor"] = valor.ToString("0.00").Replace(",", ".");
+            JObject body = new JObject();
+            body["valor"] = valor.ToString("0.00").Replace(",", ".");
 
             string url = this.Url.TrimEnd('/') + string.Format("/v2/pix/{0}/devolucao/{1}", e2eId, id);
             RestClient client = new RestClient(url);
@@ -264,7 +264,7 @@ namespace Garlavel
 
             var request = new RestRequest(Method.PUT);
             request.AddHeader("Authorization", "Bearer " + fAccessToken);
-            request.AddParameter("application/json", myObj.ToString(), ParameterType.RequestBody);
+            request.AddParameter("application/json", body.ToString(), ParameterType.RequestBody);
 
             var response = this.Execute(client, request);
             if (response.StatusCode == HttpStatusCode.Created)
@@ -280,22 +280,22 @@ namespace Garlavel
             return result;
         }
 
-        private ItemResult<JToken> ConfirmarDevolucao(string e2eId, string txtId)
+        private ItemResult<JToken> ConfirmarDevolucao(string e2eId, string id)
         {
             ItemResult<JToken> result = new ItemResult<JToken> { Sucesso = false, Mensagem = "Limite de tempo (" + fAguardarSegundosDevolucao.ToString() + " segundos) atingido para devolução de Pix." };
 
-            string url = this.Url.TrimEnd('/') + string.Format("/v2/pix/{0}/devolucao/{1}", e2eId, txtId);
+            string url = this.Url.TrimEnd('/') + string.Format("/v2/pix/{0}/devolucao/{1}", e2eId, id);
             RestClient client = new RestClient(url);
             client.ClientCertificates = this.ClientCertificates;
 
             var request = new RestRequest(Method.GET);
             request.AddHeader("Authorization", "Bearer " + fAccessToken);
 
-            int seg = this.AguardarSegundosDevolucao * 2, a = 0;
+            int ciclos = this.AguardarSegundosDevolucao * 2, ciclosNoSegundo = 0;
             EsperaEventArgs e = new EsperaEventArgs();
 
             IRestResponse response;
-            for (int i = 0; i < seg; i++)
+            for (int i = 0; i < ciclos; i++)
             {
                 Application.DoEvents();
                 response = this.Execute(client, request);
@@ -326,11 +326,11 @@ namespace Garlavel
                     break;
                 }
 
-                a++;
-                if (a == 2)
+                ciclosNoSegundo++;
+                if (ciclosNoSegundo == 2)
                 {
-                    a = 0;
-                    e.Segundos = (e.Segundos + 1);
+                    ciclosNoSegundo = 0;
+                    e.Segundos += 1;
                     OnAguardandoDevolucao(e);
                 }
             }
@@ -343,16 +343,16 @@ namespace Garlavel
             this.Processando = true;
             InfoResult result = new InfoResult { Sucesso = false };
 
-            var r1 = SolicitarDevolucao(e2eId, valor);
-            if (!r1.Sucesso)
-                result.Mensagem = r1.Mensagem;
+            var solicitar = SolicitarDevolucao(e2eId, valor);
+            if (!solicitar.Sucesso)
+                result.Mensagem = solicitar.Mensagem;
             else
             {
-                var r2 = ConfirmarDevolucao(e2eId, r1.Codigo);
-                if (r2.Sucesso)
+                var confirmar = ConfirmarDevolucao(e2eId, solicitar.Codigo);
+                if (confirmar.Sucesso)
                     result.Sucesso = true;
                 else
-                    result.Mensagem = r2.Mensagem;
+                    result.Mensagem = confirmar.Mensagem;
             }
 
             this.Processando = false;
@@ -360,7 +360,7 @@ namespace Garlavel
         }
 
         /// <summary>
-        /// Acrescentar 3hrs na data e hora para que a busca inclua buscas as 3hrs além
+        /// Converte a data e hora para UTC, como o banco a lê.
         /// </summary>
         public void Ajustar(ref DateTime dia)
         {

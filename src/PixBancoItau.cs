@@ -36,7 +36,7 @@ namespace Garlavel
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
             // Accepts the server certificate only when the platform reports no policy errors.
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = (param0, param1, param2, param3) => param3 == System.Net.Security.SslPolicyErrors.None;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, certificado, cadeia, erros) => erros == System.Net.Security.SslPolicyErrors.None;
 
             InfoResult result = new InfoResult { Sucesso = true };
 
@@ -108,8 +108,7 @@ namespace Garlavel
 
                 if (response.StatusCode == System.Net.HttpStatusCode.OK) // 200
                 {
-
-                    JObject jobject = JObject.Parse(response.Content);
+                    JObject.Parse(response.Content);
                 }
                 else
                 {
@@ -188,11 +187,10 @@ namespace Garlavel
             // payment made at once counts; only payments stamped at or after that instant, with
             // the charge's txid, count as a match.
             DateTime dateTime = DateTime.UtcNow.AddSeconds(-10);
-            DateTime dateTimeNow = dateTime;
-            string strInicio = dateTimeNow.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
+            string strInicio = dateTime.ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
             // The query window ends 250 minutes after it opens, as Banco do Brasil's does, so a
             // payment made while the user keeps waiting is still found.
-            string strFinal = dateTimeNow.AddMinutes(250).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
+            string strFinal = dateTime.AddMinutes(250).ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
 
             string strUrl = UrlPix.TrimEnd(new char[] { '/' }) + @"/pix_recebimentos/v2/pix";
 
@@ -207,10 +205,10 @@ namespace Garlavel
 
             // Each round sleeps about 200 ms plus request time, and two rounds count as one
             // "second" in the wait event. The real wait is therefore longer than the setting.
-            int nCountPeriod = AguardarSegundosRecebimento * 2;
-            int nCounter = 0;
+            int ciclos = AguardarSegundosRecebimento * 2;
+            int ciclosNoSegundo = 0;
             EsperaEventArgs e = new EsperaEventArgs();
-            for (int i = 0; i < nCountPeriod; i++)
+            for (int i = 0; i < ciclos; i++)
             {
                 Application.DoEvents();
                 IRestResponse response = Execute(client, request);
@@ -236,15 +234,15 @@ namespace Garlavel
                     JObject jobject = JObject.Parse(response.Content);
                     foreach (JToken itemToken in jobject["pix"].Children())
                     {
-                        decimal nValor = Convert.ToDecimal(itemToken["valor"]);
-                        DateTime nHorario = ((DateTime)itemToken["horario"]).ToUniversalTime();
+                        decimal valorPix = Convert.ToDecimal(itemToken["valor"]);
+                        DateTime horario = ((DateTime)itemToken["horario"]).ToUniversalTime();
 
                         // The amount must match exactly as a decimal, and the txid the charge's. The
                         // first matching payment's endToEndId becomes result.Codigo, which Devolver
                         // needs later.
-                        if (nValor == valor && (string)itemToken["txid"] == txid)
+                        if (valorPix == valor && (string)itemToken["txid"] == txid)
                         {
-                            if (nHorario >= dateTime)
+                            if (horario >= dateTime)
                             {
                                 Processando = false;
                                 result.Sucesso = true;
@@ -280,16 +278,16 @@ namespace Garlavel
                     break;
                 }
 
-                nCounter++;
-                if (nCounter == 2)
+                ciclosNoSegundo++;
+                if (ciclosNoSegundo == 2)
                 {
-                    nCounter = 0;
+                    ciclosNoSegundo = 0;
                     e.Segundos += 1;
 
                     OnAguardandoRecebimento(e);
                 }
 
-                if (i == nCountPeriod - 1)
+                if (i == ciclos - 1)
                 {
                     if (MessageBox.Show("Tempo de espera excedido. Deseja continuar aguardando?", "Caption", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
@@ -313,9 +311,9 @@ namespace Garlavel
         {
             // A fresh id is generated for each refund request. It is returned in Codigo because
             // confirmation polls the same URL.
-            string tx_id = Guid.NewGuid().ToString("N");
+            string id = Guid.NewGuid().ToString("N");
 
-            ItemResult<JToken> result = new ItemResult<JToken> { Sucesso = false, Mensagem = "API sem suporte à devolução de Pix.", Codigo = tx_id };
+            ItemResult<JToken> result = new ItemResult<JToken> { Sucesso = false, Mensagem = "API sem suporte à devolução de Pix.", Codigo = id };
 
             JObject jobject = new JObject();
             // The amount is formatted with two decimals and a point separator whatever the
@@ -323,7 +321,7 @@ namespace Garlavel
             jobject["valor"] = valor.ToString("0.00").Replace(",", ".");
 
 
-            string strUrl = UrlPix.TrimEnd(new char[] { '/' }) + string.Format(@"/pix_recebimentos/v2/pix/{0}/devolucao/{1}", e2eId, tx_id);
+            string strUrl = UrlPix.TrimEnd(new char[] { '/' }) + string.Format(@"/pix_recebimentos/v2/pix/{0}/devolucao/{1}", e2eId, id);
 
             RestClient client = new RestClient(strUrl);
             client.ClientCertificates = ClientCertificates;
@@ -352,11 +350,11 @@ namespace Garlavel
             return result;
         }
 
-        private ItemResult<JToken> ConfirmarDevolucao(string e2eId, string txtId)
+        private ItemResult<JToken> ConfirmarDevolucao(string e2eId, string id)
         {
             ItemResult<JToken> result = new ItemResult<JToken> { Sucesso = false, Mensagem = "Limite de tempo (" + AguardarSegundosDevolucao.ToString() + " segundos) atingido para devolução de Pix." };
 
-            string strUrl = UrlPix.TrimEnd(new char[] { '/' }) + string.Format(@"/pix_recebimentos/v2/pix/{0}/devolucao/{1}", e2eId, txtId);
+            string strUrl = UrlPix.TrimEnd(new char[] { '/' }) + string.Format(@"/pix_recebimentos/v2/pix/{0}/devolucao/{1}", e2eId, id);
 
             RestClient client = new RestClient(strUrl);
             client.ClientCertificates = ClientCertificates;
@@ -365,10 +363,10 @@ namespace Garlavel
             request.AddHeader("Authorization", "Bearer " + fAccessToken);
             request.AddHeader("x-itau-correlationID", Guid.NewGuid().ToString("N")); // Guid por request
 
-            int nCountPeriod = AguardarSegundosDevolucao * 2;
-            int nCounter = 0;
+            int ciclos = AguardarSegundosDevolucao * 2;
+            int ciclosNoSegundo = 0;
             EsperaEventArgs e = new EsperaEventArgs();
-            for (int i=0; i< nCountPeriod; i++)
+            for (int i=0; i < ciclos; i++)
             {
                 Application.DoEvents();
 
@@ -406,10 +404,10 @@ namespace Garlavel
                     break;
                 }
 
-                nCounter++;
-                if (nCounter == 2)
+                ciclosNoSegundo++;
+                if (ciclosNoSegundo == 2)
                 {
-                    nCounter = 0;
+                    ciclosNoSegundo = 0;
                     e.Segundos += 1;
 
                     OnAguardandoDevolucao(e);

@@ -24,7 +24,7 @@ namespace Garlavel
 
 		private PixCobranca fCobranca;
 		/// <summary>
-		/// Verdadeiro enquanto Agardar roda (ele bloqueia esta thread e chama DoEvents).
+		/// Verdadeiro enquanto Aguardar roda (ele bloqueia esta thread e chama DoEvents).
 		/// </summary>
 		private bool fAguardando;
 		private bool fCancelado;
@@ -99,7 +99,7 @@ namespace Garlavel
 			PixPagamento pagamento;
 			try
 			{
-				pagamento = Carteiras.Agardar(fCobranca);
+				pagamento = Carteiras.Aguardar(fCobranca);
 			}
 			catch (Exception ex)
 			{
@@ -148,7 +148,7 @@ namespace Garlavel
 
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
-			// Fechar durante a espera vale como cancelar; a janela fecha quando Agardar voltar.
+			// Fechar durante a espera vale como cancelar; a janela fecha quando Aguardar voltar.
 			if (fAguardando)
 			{
 				e.Cancel = true;

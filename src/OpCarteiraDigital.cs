@@ -40,22 +40,22 @@ namespace Garlavel
 
         public string Receber()
         {
-            InfoResult e = PSP.Validar(Credenciais, Valor);
-            if (!e.Sucesso)
-                return "Erro|" + e.Mensagem;
+            InfoResult validacao = PSP.Validar(Credenciais, Valor);
+            if (!validacao.Sucesso)
+                return "Erro|" + validacao.Mensagem;
 
-            ItemResult<PSP> resu = PSP.Factory(Credenciais);
-            if (!resu.Sucesso)
-                return "Erro|" + resu.Mensagem;
+            ItemResult<PSP> resultado = PSP.Factory(Credenciais);
+            if (!resultado.Sucesso)
+                return "Erro|" + resultado.Mensagem;
 
-            Util = resu.Dados;
+            Util = resultado.Dados;
 
             string retorno = string.Empty;
 
             try
             {
-                var i = resu.Dados.Inicializar();
-                if (i.Sucesso)
+                var inicializacao = resultado.Dados.Inicializar();
+                if (inicializacao.Sucesso)
                 {
                     using (FormPixRecebimento form = new FormPixRecebimento())
                     {
@@ -69,7 +69,7 @@ namespace Garlavel
                 }
                 else
                 {
-                    retorno = "Erro|" + i.Mensagem;
+                    retorno = "Erro|" + inicializacao.Mensagem;
                 }
             }
             catch (Exception ex)
@@ -82,27 +82,27 @@ namespace Garlavel
 
         public string Devolver(string nsu)
         {
-            ItemResult<PSP> resu = PSP.Factory(Credenciais);
-            if (!resu.Sucesso)
-                return "Erro|" + resu.Mensagem;
+            ItemResult<PSP> resultado = PSP.Factory(Credenciais);
+            if (!resultado.Sucesso)
+                return "Erro|" + resultado.Mensagem;
 
             string retorno = "";
 
             try
             {
-                var i = resu.Dados.Inicializar();
+                var inicializacao = resultado.Dados.Inicializar();
 
-                if (i.Sucesso)
+                if (inicializacao.Sucesso)
                 {
-                    var d = resu.Dados.Devolver(nsu, Valor);
-                    if (d.Sucesso)
+                    var devolucao = resultado.Dados.Devolver(nsu, Valor);
+                    if (devolucao.Sucesso)
                         retorno = "Sucesso|";
                     else
-                        retorno = "Erro|" + d.Mensagem;
+                        retorno = "Erro|" + devolucao.Mensagem;
                 }
                 else
                 {
-                    retorno = "Erro|" + i.Mensagem;
+                    retorno = "Erro|" + inicializacao.Mensagem;
                 }
             }
             catch (Exception ex)
@@ -117,7 +117,7 @@ namespace Garlavel
         {
             PixCobranca cobranca = new PixCobranca();
 
-            cobranca.txtId = Guid.NewGuid().ToString("N").Substring(0, 25);
+            cobranca.Txid = Guid.NewGuid().ToString("N").Substring(0, 25);
 
             string empresaNome = StringUtil.SemAcentos(HostInfo.LicNome.Trim().ToUpper());
 
@@ -129,7 +129,7 @@ namespace Garlavel
             Cobranca c = new Cobranca(Util.Chave);
             c.Valor.Original = Valor.ToString("0.00");
 
-            Payload payload = c.ToPayload(cobranca.txtId, new Merchant(empresaNome, empresaCidade));
+            Payload payload = c.ToPayload(cobranca.Txid, new Merchant(empresaNome, empresaCidade));
 
             cobranca.QrCodeString = payload.GenerateStringToQrCode();
 
@@ -138,21 +138,21 @@ namespace Garlavel
             return cobranca;
         }
 
-        public PixPagamento Agardar(PixCobranca cobranca)
+        public PixPagamento Aguardar(PixCobranca cobranca)
         {
             PixPagamento pagamento = new PixPagamento() {  Sucesso = false };
 
-            InfoResult resu = Util.Receber("", "", Util.Chave, Mensagem, Valor, cobranca.txtId);
-            pagamento.Mensagem = resu.Mensagem;
+            InfoResult recebimento = Util.Receber("", "", Util.Chave, Mensagem, Valor, cobranca.Txid);
+            pagamento.Mensagem = recebimento.Mensagem;
 
-            if (resu.Sucesso || Program.bSair_Timer_Continuar_Aguardando_Nao)
+            if (recebimento.Sucesso || Program.bSair_Timer_Continuar_Aguardando_Nao)
             {
                 pagamento.Sucesso = true;
-                pagamento.NSU = resu.Codigo;
+                pagamento.NSU = recebimento.Codigo;
             }
             else
             {
-                pagamento.Mensagem = resu.Mensagem;
+                pagamento.Mensagem = recebimento.Mensagem;
             }
 
             return pagamento;

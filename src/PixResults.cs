@@ -38,7 +38,7 @@ namespace Garlavel
     /// </summary>
     public class PixCobranca
     {
-        public string txtId { get; set; }
+        public string Txid { get; set; }
         public string QrCodeString { get; set; }
         public System.Drawing.Image QrCodeImage { get; set; }
     }

@@ -71,7 +71,7 @@ namespace Garlavel.Tests
             psp.AguardarSegundosRecebimento = 10;
             InfoResult recebido;
             using (var janelas = new Janelas())
-                recebido = Receber(psp, valor, cobranca.txtId);
+                recebido = Receber(psp, valor, cobranca.Txid);
 
             Assert.True(recebido.Sucesso, recebido.Mensagem);
             pagador.Join();
@@ -131,7 +131,7 @@ namespace Garlavel.Tests
             {
                 using (var janelas = new Janelas())
                 {
-                    InfoResult recebido = Receber(psp, valor, Criar(psp, valor).txtId);
+                    InfoResult recebido = Receber(psp, valor, Criar(psp, valor).Txid);
 
                     Assert.True(pagamento.IsCompleted);
                     Assert.False(recebido.Sucesso);

@@ -34,15 +34,15 @@ namespace Garlavel
             this.textoClientID = new Garlavel.Controls.TextoEdit();
             this.textoClientSecret = new Garlavel.Controls.TextoEdit();
             this.labelClientSecret = new Garlavel.Controls.LabelEdit();
-            this.labelEdit4 = new Garlavel.Controls.LabelEdit();
+            this.labelChave = new Garlavel.Controls.LabelEdit();
             this.textoChave = new Garlavel.Controls.TextoEdit();
             this.textoUrlToken = new Garlavel.Controls.TextoEdit();
-            this.labelUrlPix = new Garlavel.Controls.LabelEdit();
+            this.labelUrlToken = new Garlavel.Controls.LabelEdit();
             this.botaoTestar = new AxXtremeSuiteControls.AxPushButton();
             this.toolTip = new System.Windows.Forms.ToolTip(this.components);
-            this.labelEdit1 = new Garlavel.Controls.LabelEdit();
+            this.labelDevAppKey = new Garlavel.Controls.LabelEdit();
             this.textoDevAppKey = new Garlavel.Controls.TextoEdit();
-            this.labelEdit2 = new Garlavel.Controls.LabelEdit();
+            this.labelUrlPix = new Garlavel.Controls.LabelEdit();
             this.textoUrlPix = new Garlavel.Controls.TextoEdit();
             ((System.ComponentModel.ISupportInitialize)(this.botaoTestar)).BeginInit();
             this.SuspendLayout();
@@ -85,14 +85,14 @@ namespace Garlavel
             this.labelClientSecret.Text = "Client Secret";
             this.labelClientSecret.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
-            // labelEdit4
+            // labelChave
             // 
-            this.labelEdit4.Location = new System.Drawing.Point(11, 1);
-            this.labelEdit4.Name = "labelEdit4";
-            this.labelEdit4.Size = new System.Drawing.Size(94, 23);
-            this.labelEdit4.TabIndex = 15;
-            this.labelEdit4.Text = "Chave";
-            this.labelEdit4.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelChave.Location = new System.Drawing.Point(11, 1);
+            this.labelChave.Name = "labelChave";
+            this.labelChave.Size = new System.Drawing.Size(94, 23);
+            this.labelChave.TabIndex = 15;
+            this.labelChave.Text = "Chave";
+            this.labelChave.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // textoChave
             // 
@@ -113,14 +113,14 @@ namespace Garlavel
             this.textoUrlToken.TabIndex = 1;
             this.textoUrlToken.Validated += new System.EventHandler(this.textoUrlPix_Validated);
             // 
-            // labelUrlPix
+            // labelUrlToken
             // 
-            this.labelUrlPix.Location = new System.Drawing.Point(11, 26);
-            this.labelUrlPix.Name = "labelUrlPix";
-            this.labelUrlPix.Size = new System.Drawing.Size(94, 23);
-            this.labelUrlPix.TabIndex = 4;
-            this.labelUrlPix.Text = "Url (Token)";
-            this.labelUrlPix.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelUrlToken.Location = new System.Drawing.Point(11, 26);
+            this.labelUrlToken.Name = "labelUrlToken";
+            this.labelUrlToken.Size = new System.Drawing.Size(94, 23);
+            this.labelUrlToken.TabIndex = 4;
+            this.labelUrlToken.Text = "Url (Token)";
+            this.labelUrlToken.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // botaoTestar
             // 
@@ -131,14 +131,14 @@ namespace Garlavel
             this.botaoTestar.TabIndex = 5;
             this.botaoTestar.ClickEvent += new System.EventHandler(this.botaoTestar_ClickEvent);
             // 
-            // labelEdit1
+            // labelDevAppKey
             // 
-            this.labelEdit1.Location = new System.Drawing.Point(11, 75);
-            this.labelEdit1.Name = "labelEdit1";
-            this.labelEdit1.Size = new System.Drawing.Size(94, 25);
-            this.labelEdit1.TabIndex = 4;
-            this.labelEdit1.Text = "Application Key";
-            this.labelEdit1.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelDevAppKey.Location = new System.Drawing.Point(11, 75);
+            this.labelDevAppKey.Name = "labelDevAppKey";
+            this.labelDevAppKey.Size = new System.Drawing.Size(94, 25);
+            this.labelDevAppKey.TabIndex = 4;
+            this.labelDevAppKey.Text = "Application Key";
+            this.labelDevAppKey.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // textoDevAppKey
             // 
@@ -150,14 +150,14 @@ namespace Garlavel
             this.textoDevAppKey.TabIndex = 2;
             this.textoDevAppKey.Validated += new System.EventHandler(this.textoUrlPix_Validated);
             // 
-            // labelEdit2
+            // labelUrlPix
             // 
-            this.labelEdit2.Location = new System.Drawing.Point(11, 51);
-            this.labelEdit2.Name = "labelEdit2";
-            this.labelEdit2.Size = new System.Drawing.Size(94, 23);
-            this.labelEdit2.TabIndex = 4;
-            this.labelEdit2.Text = "Url (Pix)";
-            this.labelEdit2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelUrlPix.Location = new System.Drawing.Point(11, 51);
+            this.labelUrlPix.Name = "labelUrlPix";
+            this.labelUrlPix.Size = new System.Drawing.Size(94, 23);
+            this.labelUrlPix.TabIndex = 4;
+            this.labelUrlPix.Text = "Url (Pix)";
+            this.labelUrlPix.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // textoUrlPix
             // 
@@ -178,13 +178,13 @@ namespace Garlavel
             this.Controls.Add(this.textoUrlPix);
             this.Controls.Add(this.textoUrlToken);
             this.Controls.Add(this.textoChave);
-            this.Controls.Add(this.labelEdit4);
+            this.Controls.Add(this.labelChave);
             this.Controls.Add(this.textoClientSecret);
             this.Controls.Add(this.labelClientSecret);
-            this.Controls.Add(this.labelEdit1);
-            this.Controls.Add(this.labelEdit2);
-            this.Controls.Add(this.textoClientID);
+            this.Controls.Add(this.labelDevAppKey);
             this.Controls.Add(this.labelUrlPix);
+            this.Controls.Add(this.textoClientID);
+            this.Controls.Add(this.labelUrlToken);
             this.Controls.Add(this.labelClientID);
             this.Name = "PixBancoBBConfig";
             this.Size = new System.Drawing.Size(433, 236);
@@ -200,15 +200,15 @@ namespace Garlavel
         private Controls.TextoEdit textoClientID;
         private Controls.TextoEdit textoClientSecret;
         private Controls.LabelEdit labelClientSecret;
-        private Controls.LabelEdit labelEdit4;
+        private Controls.LabelEdit labelChave;
         private Controls.TextoEdit textoChave;
         private Controls.TextoEdit textoUrlToken;
-        private Controls.LabelEdit labelUrlPix;
+        private Controls.LabelEdit labelUrlToken;
         private AxXtremeSuiteControls.AxPushButton botaoTestar;
         private System.Windows.Forms.ToolTip toolTip;
-        private Controls.LabelEdit labelEdit1;
+        private Controls.LabelEdit labelDevAppKey;
         private Controls.TextoEdit textoDevAppKey;
-        private Controls.LabelEdit labelEdit2;
+        private Controls.LabelEdit labelUrlPix;
         private Controls.TextoEdit textoUrlPix;
     }
 }

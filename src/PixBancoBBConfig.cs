@@ -91,7 +91,7 @@ namespace Garlavel
             string msgErr = null;
             if (msgErr == null && string.IsNullOrEmpty(textoChave.Text.Trim()))
             {
-                msgErr = "O campo " + labelEdit4.Text + " não pode estar vazio!";
+                msgErr = "O campo " + labelChave.Text + " não pode estar vazio!";
                 control = textoChave;
             }
 
@@ -109,7 +109,7 @@ namespace Garlavel
 
             if (textoDevAppKey.Enabled && (msgErr == null) && string.IsNullOrEmpty(textoDevAppKey.Text.Trim()))
             {
-                msgErr = "O campo " + labelEdit1.Text + " não pode estar vazio!";
+                msgErr = "O campo " + labelDevAppKey.Text + " não pode estar vazio!";
                 control = textoDevAppKey;
             }
 

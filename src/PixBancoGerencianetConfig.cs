@@ -19,7 +19,7 @@ namespace Garlavel
         private Garlavel.Controls.LabelEdit labelClientSecret;
         private Garlavel.Controls.LabelEdit labelCertificado;
         private System.Windows.Forms.PictureBox botaoPasta;
-        private Garlavel.Controls.LabelEdit labelEdit4;
+        private Garlavel.Controls.LabelEdit labelChave;
         private Garlavel.Controls.TextoEdit textoChave;
         private Garlavel.Controls.TextoEdit textoUrl;
         private Garlavel.Controls.LabelEdit labelUrlPix;
@@ -294,7 +294,7 @@ namespace Garlavel
             this.labelClientSecret = new Garlavel.Controls.LabelEdit();
             this.labelCertificado = new Garlavel.Controls.LabelEdit();
             this.botaoPasta = new System.Windows.Forms.PictureBox();
-            this.labelEdit4 = new Garlavel.Controls.LabelEdit();
+            this.labelChave = new Garlavel.Controls.LabelEdit();
             this.textoChave = new Garlavel.Controls.TextoEdit();
             this.textoUrl = new Garlavel.Controls.TextoEdit();
             this.labelUrlPix = new Garlavel.Controls.LabelEdit();
@@ -363,14 +363,14 @@ namespace Garlavel
             this.toolTip.SetToolTip(this.botaoPasta, "Importar certificado");
             this.botaoPasta.Click += new System.EventHandler(this.botaoPasta_Click);
             // 
-            // labelEdit4
+            // labelChave
             // 
-            this.labelEdit4.Location = new System.Drawing.Point(11, 1);
-            this.labelEdit4.Name = "labelEdit4";
-            this.labelEdit4.Size = new System.Drawing.Size(94, 23);
-            this.labelEdit4.TabIndex = 15;
-            this.labelEdit4.Text = "Chave";
-            this.labelEdit4.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelChave.Location = new System.Drawing.Point(11, 1);
+            this.labelChave.Name = "labelChave";
+            this.labelChave.Size = new System.Drawing.Size(94, 23);
+            this.labelChave.TabIndex = 15;
+            this.labelChave.Text = "Chave";
+            this.labelChave.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // textoChave
             // 
@@ -427,7 +427,7 @@ namespace Garlavel
             this.Controls.Add(this.botaoTestar);
             this.Controls.Add(this.textoUrl);
             this.Controls.Add(this.textoChave);
-            this.Controls.Add(this.labelEdit4);
+            this.Controls.Add(this.labelChave);
             this.Controls.Add(this.botaoPasta);
             this.Controls.Add(this.labelCertificado);
             this.Controls.Add(this.textoClientSecret);

@@ -86,10 +86,10 @@ namespace Garlavel
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PixBancoItauCertificado));
 			this.Botao_Gerar = new AxXtremeSuiteControls.AxPushButton();
 			this.textoTokenTemporario = new Garlavel.Controls.TextoEdit();
-			this.labelEdit1 = new Garlavel.Controls.LabelEdit();
+			this.labelTokenTemporario = new Garlavel.Controls.LabelEdit();
 			this.textoClientId = new Garlavel.Controls.TextoEdit();
-			this.labelEdit2 = new Garlavel.Controls.LabelEdit();
-			this.labelEdit3 = new Garlavel.Controls.LabelEdit();
+			this.labelClientId = new Garlavel.Controls.LabelEdit();
+			this.labelClientSecret = new Garlavel.Controls.LabelEdit();
 			this.textoClientSecret = new Garlavel.Controls.TextoEdit();
 			((System.ComponentModel.ISupportInitialize)(this.Botao_Gerar)).BeginInit();
 			this.SuspendLayout();
@@ -114,14 +114,14 @@ namespace Garlavel
 			this.textoTokenTemporario.Size = new System.Drawing.Size(751, 204);
 			this.textoTokenTemporario.TabIndex = 7;
 			// 
-			// labelEdit1
+			// labelTokenTemporario
 			// 
-			this.labelEdit1.AutoSize = true;
-			this.labelEdit1.Location = new System.Drawing.Point(12, 50);
-			this.labelEdit1.Name = "labelEdit1";
-			this.labelEdit1.Size = new System.Drawing.Size(176, 13);
-			this.labelEdit1.TabIndex = 8;
-			this.labelEdit1.Text = "Token temporário (válido por 7 dias)";
+			this.labelTokenTemporario.AutoSize = true;
+			this.labelTokenTemporario.Location = new System.Drawing.Point(12, 50);
+			this.labelTokenTemporario.Name = "labelTokenTemporario";
+			this.labelTokenTemporario.Size = new System.Drawing.Size(176, 13);
+			this.labelTokenTemporario.TabIndex = 8;
+			this.labelTokenTemporario.Text = "Token temporário (válido por 7 dias)";
 			// 
 			// textoClientId
 			// 
@@ -131,23 +131,23 @@ namespace Garlavel
 			this.textoClientId.Size = new System.Drawing.Size(751, 20);
 			this.textoClientId.TabIndex = 9;
 			// 
-			// labelEdit2
+			// labelClientId
 			// 
-			this.labelEdit2.AutoSize = true;
-			this.labelEdit2.Location = new System.Drawing.Point(12, 9);
-			this.labelEdit2.Name = "labelEdit2";
-			this.labelEdit2.Size = new System.Drawing.Size(108, 13);
-			this.labelEdit2.TabIndex = 10;
-			this.labelEdit2.Text = "Credencial (cliente id)";
+			this.labelClientId.AutoSize = true;
+			this.labelClientId.Location = new System.Drawing.Point(12, 9);
+			this.labelClientId.Name = "labelClientId";
+			this.labelClientId.Size = new System.Drawing.Size(108, 13);
+			this.labelClientId.TabIndex = 10;
+			this.labelClientId.Text = "Credencial (cliente id)";
 			// 
-			// labelEdit3
+			// labelClientSecret
 			// 
-			this.labelEdit3.AutoSize = true;
-			this.labelEdit3.Location = new System.Drawing.Point(9, 403);
-			this.labelEdit3.Name = "labelEdit3";
-			this.labelEdit3.Size = new System.Drawing.Size(108, 13);
-			this.labelEdit3.TabIndex = 12;
-			this.labelEdit3.Text = "Client Secret";
+			this.labelClientSecret.AutoSize = true;
+			this.labelClientSecret.Location = new System.Drawing.Point(9, 403);
+			this.labelClientSecret.Name = "labelClientSecret";
+			this.labelClientSecret.Size = new System.Drawing.Size(108, 13);
+			this.labelClientSecret.TabIndex = 12;
+			this.labelClientSecret.Text = "Client Secret";
 			// 
 			// textoClientSecret
 			// 
@@ -162,11 +162,11 @@ namespace Garlavel
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(772, 479);
-			this.Controls.Add(this.labelEdit3);
+			this.Controls.Add(this.labelClientSecret);
 			this.Controls.Add(this.textoClientSecret);
-			this.Controls.Add(this.labelEdit2);
+			this.Controls.Add(this.labelClientId);
 			this.Controls.Add(this.textoClientId);
-			this.Controls.Add(this.labelEdit1);
+			this.Controls.Add(this.labelTokenTemporario);
 			this.Controls.Add(this.textoTokenTemporario);
 			this.Controls.Add(this.Botao_Gerar);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
@@ -182,19 +182,19 @@ namespace Garlavel
 
 		}
 
-		private LabelEdit labelEdit1;
+		private LabelEdit labelTokenTemporario;
 
 		private AxXtremeSuiteControls.AxPushButton Botao_Gerar;
 
 		private TextoEdit textoTokenTemporario;
 
-		private LabelEdit labelEdit3;
+		private LabelEdit labelClientSecret;
 
 		private TextoEdit textoClientSecret;
 
 		private TextoEdit textoClientId;
 
-		private LabelEdit labelEdit2;
+		private LabelEdit labelClientId;
 		#endregion
 	}
 }

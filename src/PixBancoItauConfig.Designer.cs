@@ -21,16 +21,16 @@ namespace Garlavel
             this.textoClientID = new Garlavel.Controls.TextoEdit();
             this.textoClientSecret = new Garlavel.Controls.TextoEdit();
             this.labelClientSecret = new Garlavel.Controls.LabelEdit();
-            this.labelEdit4 = new Garlavel.Controls.LabelEdit();
+            this.labelChave = new Garlavel.Controls.LabelEdit();
             this.textoChave = new Garlavel.Controls.TextoEdit();
             this.textoUrlToken = new Garlavel.Controls.TextoEdit();
-            this.labelUrlPix = new Garlavel.Controls.LabelEdit();
+            this.labelUrlToken = new Garlavel.Controls.LabelEdit();
             this.botaoTestar = new AxXtremeSuiteControls.AxPushButton();
             this.botaoGerarCertificado = new AxXtremeSuiteControls.AxPushButton();
             this.toolTip = new System.Windows.Forms.ToolTip(this.components);
             this.botaoPasta = new System.Windows.Forms.PictureBox();
             this.labelCertificado = new Garlavel.Controls.LabelEdit();
-            this.labelEdit2 = new Garlavel.Controls.LabelEdit();
+            this.labelUrlPix = new Garlavel.Controls.LabelEdit();
             this.textoUrlPix = new Garlavel.Controls.TextoEdit();
             this.comboCertificado = new Garlavel.Controls.ComboEdit();
             ((System.ComponentModel.ISupportInitialize)(this.botaoTestar)).BeginInit();
@@ -76,14 +76,14 @@ namespace Garlavel
             this.labelClientSecret.Text = "Client Secret";
             this.labelClientSecret.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
-            // labelEdit4
+            // labelChave
             // 
-            this.labelEdit4.Location = new System.Drawing.Point(11, 1);
-            this.labelEdit4.Name = "labelEdit4";
-            this.labelEdit4.Size = new System.Drawing.Size(94, 23);
-            this.labelEdit4.TabIndex = 15;
-            this.labelEdit4.Text = "Chave";
-            this.labelEdit4.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelChave.Location = new System.Drawing.Point(11, 1);
+            this.labelChave.Name = "labelChave";
+            this.labelChave.Size = new System.Drawing.Size(94, 23);
+            this.labelChave.TabIndex = 15;
+            this.labelChave.Text = "Chave";
+            this.labelChave.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // textoChave
             // 
@@ -104,14 +104,14 @@ namespace Garlavel
             this.textoUrlToken.TabIndex = 1;
             this.textoUrlToken.Validated += new System.EventHandler(this.textoUrlPix_Validated);
             // 
-            // labelUrlPix
+            // labelUrlToken
             // 
-            this.labelUrlPix.Location = new System.Drawing.Point(11, 26);
-            this.labelUrlPix.Name = "labelUrlPix";
-            this.labelUrlPix.Size = new System.Drawing.Size(94, 23);
-            this.labelUrlPix.TabIndex = 4;
-            this.labelUrlPix.Text = "Url (Token)";
-            this.labelUrlPix.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelUrlToken.Location = new System.Drawing.Point(11, 26);
+            this.labelUrlToken.Name = "labelUrlToken";
+            this.labelUrlToken.Size = new System.Drawing.Size(94, 23);
+            this.labelUrlToken.TabIndex = 4;
+            this.labelUrlToken.Text = "Url (Token)";
+            this.labelUrlToken.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // botaoTestar
             // 
@@ -154,14 +154,14 @@ namespace Garlavel
             this.labelCertificado.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.toolTip.SetToolTip(this.labelCertificado, "Alguns bancos podem utilizar certificado P12 para segurança das transações.");
             // 
-            // labelEdit2
+            // labelUrlPix
             // 
-            this.labelEdit2.Location = new System.Drawing.Point(11, 51);
-            this.labelEdit2.Name = "labelEdit2";
-            this.labelEdit2.Size = new System.Drawing.Size(94, 23);
-            this.labelEdit2.TabIndex = 4;
-            this.labelEdit2.Text = "Url (Pix)";
-            this.labelEdit2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelUrlPix.Location = new System.Drawing.Point(11, 51);
+            this.labelUrlPix.Name = "labelUrlPix";
+            this.labelUrlPix.Size = new System.Drawing.Size(94, 23);
+            this.labelUrlPix.TabIndex = 4;
+            this.labelUrlPix.Text = "Url (Pix)";
+            this.labelUrlPix.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // textoUrlPix
             // 
@@ -195,12 +195,12 @@ namespace Garlavel
             this.Controls.Add(this.textoUrlPix);
             this.Controls.Add(this.textoUrlToken);
             this.Controls.Add(this.textoChave);
-            this.Controls.Add(this.labelEdit4);
+            this.Controls.Add(this.labelChave);
             this.Controls.Add(this.textoClientSecret);
             this.Controls.Add(this.labelClientSecret);
-            this.Controls.Add(this.labelEdit2);
-            this.Controls.Add(this.textoClientID);
             this.Controls.Add(this.labelUrlPix);
+            this.Controls.Add(this.textoClientID);
+            this.Controls.Add(this.labelUrlToken);
             this.Controls.Add(this.labelClientID);
             this.Name = "PixBancoItauConfig";
             this.Size = new System.Drawing.Size(545, 236);
@@ -215,14 +215,14 @@ namespace Garlavel
         private Garlavel.Controls.TextoEdit textoClientID;
         private Garlavel.Controls.TextoEdit textoClientSecret;
         private Garlavel.Controls.LabelEdit labelClientSecret;
-        private Garlavel.Controls.LabelEdit labelEdit4;
+        private Garlavel.Controls.LabelEdit labelChave;
         private Garlavel.Controls.TextoEdit textoChave;
         private Garlavel.Controls.TextoEdit textoUrlToken;
-        private Garlavel.Controls.LabelEdit labelUrlPix;
+        private Garlavel.Controls.LabelEdit labelUrlToken;
         private AxXtremeSuiteControls.AxPushButton botaoTestar;
         private AxXtremeSuiteControls.AxPushButton botaoGerarCertificado;
         private System.Windows.Forms.ToolTip toolTip;
-        private Garlavel.Controls.LabelEdit labelEdit2;
+        private Garlavel.Controls.LabelEdit labelUrlPix;
         private Garlavel.Controls.TextoEdit textoUrlPix;
         private Garlavel.Controls.ComboEdit comboCertificado;
         private System.Windows.Forms.PictureBox botaoPasta;

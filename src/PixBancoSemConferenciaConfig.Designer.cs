@@ -10,7 +10,7 @@ namespace Garlavel
         private ToolTip toolTip;
         private CheckBox checkSolicitaNSU;
         private Garlavel.Controls.TextoEdit textoChave;
-        private Garlavel.Controls.LabelEdit labelEdit4;
+        private Garlavel.Controls.LabelEdit labelChave;
 
         public PixBancoSemConferenciaConfig()
         {
@@ -99,7 +99,7 @@ namespace Garlavel
             this.toolTip = new ToolTip(this.components);
             this.checkSolicitaNSU = new System.Windows.Forms.CheckBox();
             this.textoChave = new Garlavel.Controls.TextoEdit();
-            this.labelEdit4 = new Garlavel.Controls.LabelEdit();
+            this.labelChave = new Garlavel.Controls.LabelEdit();
             this.SuspendLayout();
             // 
             // checkSolicitaNSU
@@ -122,21 +122,21 @@ namespace Garlavel
             this.textoChave.Size = new System.Drawing.Size(304, 20);
             this.textoChave.TabIndex = 0;
             // 
-            // labelEdit4
+            // labelChave
             // 
-            this.labelEdit4.Location = new System.Drawing.Point(11, 1);
-            this.labelEdit4.Name = "labelEdit4";
-            this.labelEdit4.Size = new System.Drawing.Size(94, 23);
-            this.labelEdit4.TabIndex = 18;
-            this.labelEdit4.Text = "Chave";
-            this.labelEdit4.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.labelChave.Location = new System.Drawing.Point(11, 1);
+            this.labelChave.Name = "labelChave";
+            this.labelChave.Size = new System.Drawing.Size(94, 23);
+            this.labelChave.TabIndex = 18;
+            this.labelChave.Text = "Chave";
+            this.labelChave.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // PixBancoSemConferenciaConfig
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.textoChave);
-            this.Controls.Add(this.labelEdit4);
+            this.Controls.Add(this.labelChave);
             this.Controls.Add(this.checkSolicitaNSU);
             this.Name = "PixBancoSemConferenciaConfig";
             this.Size = new System.Drawing.Size(433, 140);

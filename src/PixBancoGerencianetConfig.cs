@@ -87,11 +87,11 @@ namespace Garlavel
 
         protected override void OnValoresPadrao()
         {
-            PixBancoGerencianet util = PSP as PixBancoGerencianet;
+            PixBancoGerencianet psp = PSP as PixBancoGerencianet;
 
-            if (util != null)
+            if (psp != null)
             {
-                if (String.IsNullOrEmpty(util.Url))
+                if (String.IsNullOrEmpty(psp.Url))
                     textoUrl.Text = "https://api-pix.gerencianet.com.br";
             }
         }
@@ -115,17 +115,17 @@ namespace Garlavel
 
         protected override void OnCarregar()
         {
-            PixBancoGerencianet util = PSP as PixBancoGerencianet;
+            PixBancoGerencianet psp = PSP as PixBancoGerencianet;
 
             fEditor.Suspenso = true;
 
             carregarCertificados();
 
-            textoUrl.Text = util.Url;
-            textoChave.Text = util.Chave;
-            textoClientID.Text = util.ClientID;
-            textoClientSecret.Text = util.ClientSecret;
-            comboCertificado.SelectedValue = util.Certificado;
+            textoUrl.Text = psp.Url;
+            textoChave.Text = psp.Chave;
+            textoClientID.Text = psp.ClientID;
+            textoClientSecret.Text = psp.ClientSecret;
+            comboCertificado.SelectedValue = psp.Certificado;
 
             fEditor.Suspenso = false;
 
@@ -242,14 +242,14 @@ namespace Garlavel
 
             if (mensagem == null)
             {
-                PixBancoGerencianet util = PSP as PixBancoGerencianet;
+                PixBancoGerencianet psp = PSP as PixBancoGerencianet;
 
-                util.Url = textoUrl.Text.TrimEnd('/');
-                util.Chave = textoChave.Text;
-                util.ClientID = textoClientID.Text;
-                util.ClientSecret = textoClientSecret.Text;
+                psp.Url = textoUrl.Text.TrimEnd('/');
+                psp.Chave = textoChave.Text;
+                psp.ClientID = textoClientID.Text;
+                psp.ClientSecret = textoClientSecret.Text;
 
-                util.Certificado = (comboCertificado.Text == NENHUM ? "" : comboCertificado.Text);
+                psp.Certificado = (comboCertificado.Text == NENHUM ? "" : comboCertificado.Text);
             }
 
             return mensagem == null;
@@ -262,16 +262,16 @@ namespace Garlavel
 
         private void botaoTestar_ClickEvent(object sender, EventArgs e)
         {
-            PixBancoGerencianet util = new PixBancoGerencianet(); ;
-            util.Url = textoUrl.Text.TrimEnd('/');
-            util.Chave = textoChave.Text;
-            util.ClientID = textoClientID.Text;
-            util.ClientSecret = textoClientSecret.Text;
-            util.Certificado = (comboCertificado.Text == NENHUM ? "" : comboCertificado.Text);
+            PixBancoGerencianet psp = new PixBancoGerencianet();
+            psp.Url = textoUrl.Text.TrimEnd('/');
+            psp.Chave = textoChave.Text;
+            psp.ClientID = textoClientID.Text;
+            psp.ClientSecret = textoClientSecret.Text;
+            psp.Certificado = (comboCertificado.Text == NENHUM ? "" : comboCertificado.Text);
 
             using (FormPixTeste form = new FormPixTeste())
             {
-                form.Testar(util);
+                form.Testar(psp);
             }
         }
 

@@ -70,16 +70,16 @@ namespace Garlavel
 
                 if (f.ShowDialog() == DialogResult.OK)
                 {
-                    string dest = System.IO.Path.GetFileName(f.FileName);
+                    string arq = System.IO.Path.GetFileName(f.FileName);
                     // Overwrites any certificate with the same file name in the Certificados
                     // folder, unless it is the one chosen; the combo then selects it by that name.
                     try
                     {
-                        string destino = System.IO.Path.Combine(GetCaminho(), dest);
+                        string destino = System.IO.Path.Combine(GetCaminho(), arq);
                         if (!string.Equals(System.IO.Path.GetFullPath(f.FileName), System.IO.Path.GetFullPath(destino), StringComparison.OrdinalIgnoreCase))
                             System.IO.File.Copy(f.FileName, destino, true);
                         carregarCertificados();
-                        comboCertificado.SelectedValue = dest;
+                        comboCertificado.SelectedValue = arq;
                     }
                     catch (Exception ex)
                     {
@@ -123,10 +123,10 @@ namespace Garlavel
             {
             }
             DirectoryInfo info = new DirectoryInfo(dir);
-            var temp = new List<FileInfo>();
-            temp.AddRange(info.GetFiles("*.p12"));
-            temp.AddRange(info.GetFiles("*.pfx"));
-            foreach (FileInfo f in temp)
+            var arqs = new List<FileInfo>();
+            arqs.AddRange(info.GetFiles("*.p12"));
+            arqs.AddRange(info.GetFiles("*.pfx"));
+            foreach (FileInfo f in arqs)
             {
                 TableCertificados.Rows.Add(f.Name, f.FullName);
             }
@@ -161,7 +161,7 @@ namespace Garlavel
 
         protected override void OnCarregar()
         {
-            var psp = (PSP as PixBancoItau);
+            var psp = PSP as PixBancoItau;
 
             carregarCertificados();
 
@@ -243,7 +243,7 @@ namespace Garlavel
 
             if (controlfocus != null) controlfocus.Focus();
 
-            var psp = (PSP as PixBancoItau);
+            var psp = PSP as PixBancoItau;
 
             if (erro == null)
             {

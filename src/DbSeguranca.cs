@@ -10,7 +10,7 @@ namespace Garlavel
     {
         public DbConfig Config { set; get; }
 
-        public DbSeguranca() : this((DbConfig)null)
+        public DbSeguranca() : this(null)
         {
         }
 
@@ -72,54 +72,44 @@ namespace Garlavel
             return habilitado;
         }
 
-        public int Ordenacao(int Codigo, int Funcionario, bool Escrita=false, int DEFAULT=0)
+        public int Ordenacao(int codigo, int funcionario, bool escrita = false, int defaultValue = 0)
         {
-            int num2 = 0;
-            ItemResult<DataTable> result;
-            num2 = DEFAULT;
-            if (Funcionario != -1)
+            int ordem = defaultValue;
+            if (funcionario != -1)
             {
-                DbSql sql = new DbSql(this.Config);
-                try
+                using (DbSql sql = new DbSql(this.Config))
                 {
-                    string strSQL = "SELECT ORDEM FROM TABELA_HABILITA WHERE CODIGO = " + Codigo + " AND FUNCIONARIO = " + Funcionario;
-                    result = sql.FillResult(strSQL, null);
+                    string strSQL = "SELECT ORDEM FROM TABELA_HABILITA WHERE CODIGO = " + codigo + " AND FUNCIONARIO = " + funcionario;
+                    ItemResult<DataTable> result = sql.FillResult(strSQL, null);
                     if (result.Sucesso)
                     {
-                        DataTable Dados = result.Dados;
-                        if (Dados.Rows.Count > 0)
+                        DataTable dados = result.Dados;
+                        if (dados.Rows.Count > 0)
                         {
-                            if (Escrita)
+                            if (escrita)
                             {
-                                strSQL = "UPDATE TABELA_HABILITA SET ORDEM = " + DEFAULT + " WHERE CODIGO = " + Codigo + " AND FUNCIONARIO = " + Funcionario;
+                                strSQL = "UPDATE TABELA_HABILITA SET ORDEM = " + defaultValue + " WHERE CODIGO = " + codigo + " AND FUNCIONARIO = " + funcionario;
                                 sql.ExecuteNonQuery(strSQL);
-                                num2 = DEFAULT;
+                                ordem = defaultValue;
                             }
                             else
                             {
-                                if (Dados.Rows[0].IsNull("ORDEM"))
+                                if (dados.Rows[0].IsNull("ORDEM"))
                                 {
-                                    Dados.Rows[0]["ORDEM"] = DEFAULT;
+                                    dados.Rows[0]["ORDEM"] = defaultValue;
                                 }
-                                num2 = Convert.ToInt32(Dados.Rows[0]["ORDEM"]);
+                                ordem = Convert.ToInt32(dados.Rows[0]["ORDEM"]);
                             }
                         }
-                        else if (Escrita)
+                        else if (escrita)
                         {
-                            strSQL = "INSERT INTO TABELA_HABILITA (CODIGO, FUNCIONARIO, ORDEM) VALUES (" + Codigo + ", " + Funcionario + ", " + DEFAULT + ")";
+                            strSQL = "INSERT INTO TABELA_HABILITA (CODIGO, FUNCIONARIO, ORDEM) VALUES (" + codigo + ", " + funcionario + ", " + defaultValue + ")";
                             sql.ExecuteNonQuery(strSQL);
                         }
                     }
                 }
-                finally
-                {
-                    if (sql != null)
-                    {
-                        sql.Dispose();
-                    }
-                }
             }
-            return num2;
+            return ordem;
         }
 
         public string[] ConsultaUnidadesComAcesso(int usuario, int tipo)
@@ -252,8 +242,7 @@ AND (Gerente = {1} OR Vendedor = {1} OR Operador = {1} OR Administrativo = {1}) 
                         strSQL += "SELECT * FROM TABELA_FUN WHERE ";
                         strSQL = strSQL + "(SENHA = '" + senhaCriptografada + "' OR ";
                         strSQL = strSQL + "SENHA + SENHA_AUXILIAR = '" + senhaCriptografada + "') ";
-                        string text = strSQL;
-                        strSQL = text + " AND (GERENTE = " + sql.Con_Boolean(true) + " OR ADMINISTRATIVO = " + sql.Con_Boolean(true) + ")";
+                        strSQL = strSQL + " AND (GERENTE = " + sql.Con_Boolean(true) + " OR ADMINISTRATIVO = " + sql.Con_Boolean(true) + ")";
                         if (codigo > 0)
                         {
                             strSQL = strSQL + " AND CODIGO = " + codigo.ToString();

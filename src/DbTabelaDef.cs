@@ -212,7 +212,7 @@ namespace Garlavel {
             DbSqlRow row = new DbSqlRow(ToString());
 
             {
-                PropertyInfo info2 = null;
+                PropertyInfo complementarInfo = null;
 
                 foreach (PropertyInfo info in Infos) {
 
@@ -221,7 +221,7 @@ namespace Garlavel {
                     bool autoincrement = false;
 
                     if (complementar) {
-                        info2 = info;
+                        complementarInfo = info;
                     }
 
                     DbCampoChaves chaves = DbCampoChaves.Nenhuma;
@@ -260,12 +260,12 @@ namespace Garlavel {
                     fKeyInfo.SetValue(this, Convert.ChangeType(row[fKeyInfo.Name].Value, conversionType));
                 }
 
-                if (info2 != null) {
-                    Type conversionType = info2.PropertyType;
+                if (complementarInfo != null) {
+                    Type conversionType = complementarInfo.PropertyType;
                     if (Nullable.GetUnderlyingType(conversionType) != null) {
-                        conversionType = Nullable.GetUnderlyingType(info2.PropertyType);
+                        conversionType = Nullable.GetUnderlyingType(complementarInfo.PropertyType);
                     }
-                    info2.SetValue(this, Convert.ChangeType(row[info2.Name].Value, conversionType));
+                    complementarInfo.SetValue(this, Convert.ChangeType(row[complementarInfo.Name].Value, conversionType));
                 }
             }
             return result;

@@ -44,7 +44,7 @@ namespace Garlavel {
             return result;
         }
 
-        private static string Criptografar(string texto, string chave, bool vCriptografar)
+        private static string Criptografar(string texto, string chave, bool criptografar)
         {
             string result = string.Empty;
 
@@ -57,7 +57,7 @@ namespace Garlavel {
                 chave = str;
             }
 
-            if (!vCriptografar) { texto = Transforma(texto, true); }
+            if (!criptografar) { texto = Transforma(texto, true); }
 
             string tAux;
             for (int i=0; i < texto.Length; i++)
@@ -66,7 +66,7 @@ namespace Garlavel {
                 result = result + tAux;
             }
 
-            if (vCriptografar) { result = Transforma(result, false); }
+            if (criptografar) { result = Transforma(result, false); }
 
             return result;
         }

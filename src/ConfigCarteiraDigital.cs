@@ -61,15 +61,15 @@ namespace Garlavel
 			var types = Assembly.GetExecutingAssembly().GetTypes().Where(item => item.IsSubclassOf(typeof(PSP)) && !item.IsAbstract && !excluir.Contains(item.Name));
 			foreach (var type in types)
 			{
-				var Name = type.Name;
+				var nome = type.Name;
 				if (Attribute.IsDefined(type, typeof(DisplayNameAttribute)))
 				{
-					var attr = (DisplayNameAttribute)type.GetCustomAttribute(typeof(DisplayNameAttribute));
-					Name = attr.DisplayName;
+					var attr = type.GetCustomAttribute<DisplayNameAttribute>();
+					nome = attr.DisplayName;
 				}
 
 				comboTipo.Items.Add(
-					new InfoPSP() { Type = type, Name = Name }
+					new InfoPSP() { Type = type, Name = nome }
 				);
 			}
 		}

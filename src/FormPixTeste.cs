@@ -8,7 +8,7 @@ namespace Garlavel
 	{
 		#region private Fields
 
-		private Garlavel.PixBanco obj;
+		private Garlavel.PixBanco fPixBanco;
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.TextBox textLog;
 		#endregion
@@ -19,11 +19,11 @@ namespace Garlavel
 
 		/// <summary>
 		/// Entry point: pix is stored before ShowDialog because OnShown uses it. Showing the form
-		/// another way leaves obj null.
+		/// another way leaves fPixBanco null.
 		/// </summary>
 		public void Testar(Garlavel.PixBanco pix)
 		{
-			obj = pix;
+			fPixBanco = pix;
 			ShowDialog();
 		}
 
@@ -34,7 +34,7 @@ namespace Garlavel
 			textLog.AppendText("Testando Url Token...");
 			// Runs on the UI thread, so the window is busy until the calls return. The Pix URL is
 			// tried only if the token step succeeded.
-			var result = obj.Inicializar();
+			var result = fPixBanco.Inicializar();
 
 			if (result.Sucesso)
 			{
@@ -42,7 +42,7 @@ namespace Garlavel
 				textLog.AppendText(Environment.NewLine);
 				textLog.AppendText("Testando Url Pix...");
 				
-				result = obj.TestePix();
+				result = fPixBanco.TestePix();
 				if (result.Sucesso)
 				{
 					textLog.AppendText("Sucesso");
